@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Exit : MonoBehaviour 
+{
+	void OnTriggerEnter (Collider other)
+	{
+		if (other.CompareTag ("Player")) {
+			GameManager.Instance.BroadcastFinish();
+		}
+	}
+}

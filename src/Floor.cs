@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Floor : MonoBehaviour 
+{
+	void OnCollisionEnter(Collision collision)
+	{
+		if (collision.collider.CompareTag ("Player")) {
+			GameManager.Instance.BroadcastRestart ();
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class PAVelocityTracker : MonoBehaviour
+{
+
+    public float velocity = 0;
+
+    private Vector3 storedPosition;
+    private Vector3 nowPosition;
+    private Vector3 deltaPosition;
+
+    private Transform cachedTransform;
+
+
+    void Awake()
+    {
+        cachedTransform = transform;
+        storedPosition = cachedTransform.position;
+        nowPosition = cachedTransform.position;
+    }
+
+    void LateUpdate()
+    {
+        nowPosition = cachedTransform.position;
+        deltaPosition = nowPosition - storedPosition;
+        // Speed in units per second over the last frame; sampled in LateUpdate so movement from
+        // Update is included.
+        velocity = deltaPosition.magnitude / Time.deltaTime;
+        storedPosition = cachedTransform.position;
+    }
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component identifying waypoint children of a PAWaypointPath.
+/// </summary>
+public class PAWaypointControlPoint : PAControlPoint
+{
+}
