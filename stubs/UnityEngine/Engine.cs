@@ -28,15 +28,16 @@ namespace UnityEngine
             Coroutines.all.Clear();
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        // The message's method, preferring the form with an argument when one is given.
+        internal static MethodInfo FindMethod(Type type, string name, bool withArgument = false)
         {
-            string key = type.FullName + "::" + name;
+            string key = type.FullName + "::" + name + withArgument;
             MethodInfo m;
             if (methods.TryGetValue(key, out m)) return m;
             for (Type t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                      .Where(x => x.Name == name && x.GetParameters().Length <= 1)
-                     .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+                     .OrderBy(x => x.GetParameters().Length == (withArgument ? 1 : 0) ? 0 : 1).FirstOrDefault();
             methods[key] = m;
             return m;
         }
@@ -62,7 +63,7 @@ namespace UnityEngine
             bool received = false;
             foreach (MonoBehaviour b in go.components.OfType<MonoBehaviour>().ToArray())
             {
-                MethodInfo m = FindMethod(b.GetType(), methodName);
+                MethodInfo m = FindMethod(b.GetType(), methodName, value != null);
                 if (m == null || b.destroyed) continue;
                 received = true;
                 object result = Invoke(m, b, m.GetParameters().Length == 1 ? new[] { value } : null);

@@ -1,0 +1,272 @@
+// Stand-in for Unity's UI system (RectTransform, Canvas, CanvasGroup, UnityEngine.UI graphics and controls,
+// UnityEngine.EventSystems event triggers): nothing is drawn; values are kept, controls raise their events.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        // Width and height: the anchors' share of the parent's size plus sizeDelta.
+        internal Vector2 Size()
+        {
+            var p = parent as RectTransform;
+            if (p == null) return sizeDelta;
+            return Vector2.Scale(p.Size(), anchorMax - anchorMin) + sizeDelta;
+        }
+
+        // The anchor reference point, relative to the parent's pivot.
+        private Vector2 AnchorReference()
+        {
+            var p = parent as RectTransform;
+            if (p == null) return Vector2.zero;
+            Vector2 a = new Vector2(Mathf.LerpUnclamped(anchorMin.x, anchorMax.x, pivot.x), Mathf.LerpUnclamped(anchorMin.y, anchorMax.y, pivot.y));
+            return Vector2.Scale(p.Size(), a - p.pivot);
+        }
+
+        // The pivot's position relative to the anchor reference point.
+        public Vector2 anchoredPosition
+        {
+            get { return (Vector2)localPosition - AnchorReference(); }
+            set { Vector2 r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
+        }
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public enum EventTriggerType
+    {
+        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
+        Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() { return isActiveAndEnabled; }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+    }
+
+    public class BaseEventData
+    {
+        private readonly EventSystem system;
+        public BaseEventData(EventSystem eventSystem) { system = eventSystem; }
+        public EventSystem currentInputModule { get { return system; } }
+        public bool used { get; private set; }
+        public void Use() { used = true; }
+        public void Reset() { used = false; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 position { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public int clickCount { get; set; }
+    }
+
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    {
+        [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
+        public List<Entry> triggers { get { return m_Delegates ?? (m_Delegates = new List<Entry>()); } set { m_Delegates = value; } }
+
+        private void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry e in triggers.ToArray())
+                if (e.eventID == id && e.callback != null) e.callback.Invoke(eventData);
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
+        public virtual void OnPointerExit(PointerEventData eventData) { Execute(EventTriggerType.PointerExit, eventData); }
+        public virtual void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
+        public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
+        public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        private static Material defaultMaterial;
+        private Material mat;
+        public static Material defaultGraphicMaterial { get { return defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" }); } }
+
+        public virtual Color color { get; set; } = Color.white;
+        public virtual Material material { get { return mat != null ? mat : defaultGraphicMaterial; } set { mat = value; } }
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+
+        private float fill = 1f;
+        public Sprite sprite { get; set; }
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+        public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
+        public bool fillClockwise { get; set; } = true;
+        public int fillOrigin { get; set; }
+        public bool preserveAspect { get; set; }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        private string value = "";
+        public virtual string text { get { return value; } set { this.value = value ?? ""; } }
+        public int fontSize { get; set; } = 14;
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+
+        // Interactable unless it, or a CanvasGroup above it, says otherwise.
+        public virtual bool IsInteractable()
+        {
+            if (!interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    if (!g.interactable) return false;
+                    stop |= g.ignoreParentGroups;
+                }
+                if (stop) break;
+            }
+            return true;
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable()) m_OnClick.Invoke();
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        private float min, max = 1f, current;
+        private bool whole;
+        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+        public float minValue { get { return min; } set { min = value; Set(current); } }
+        public float maxValue { get { return max; } set { max = value; Set(current); } }
+        public bool wholeNumbers { get { return whole; } set { whole = value; Set(current); } }
+        public float value { get { return current; } set { Set(value); } }
+        public float normalizedValue
+        {
+            get { return Mathf.Approximately(min, max) ? 0f : Mathf.InverseLerp(min, max, current); }
+            set { this.value = Mathf.Lerp(min, max, value); }
+        }
+
+        // Clamps (and rounds for whole numbers); raises onValueChanged only when the value changes.
+        protected virtual void Set(float input, bool sendCallback = true)
+        {
+            float v = Mathf.Clamp(input, Mathf.Min(min, max), Mathf.Max(min, max));
+            if (whole) v = Mathf.Round(v);
+            if (current == v) return;
+            current = v;
+            if (sendCallback) m_OnValueChanged.Invoke(v);
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+        private string value = "";
+        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public OnChangeEvent onValueChange { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+        public int characterLimit { get; set; }
+
+        // Setting a different text raises onValueChanged, as in Unity.
+        public string text
+        {
+            get { return value; }
+            set
+            {
+                string v = value ?? "";
+                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+                if (this.value == v) return;
+                this.value = v;
+                m_OnValueChanged.Invoke(v);
+            }
+        }
+
+        // The end of an edit (the user leaving the field): raises onEndEdit with the text.
+        public void DeactivateInputField() { m_OnEndEdit.Invoke(value); }
+    }
+}
