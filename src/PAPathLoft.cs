@@ -1,3 +1,4 @@
+using PA;
 using System.Collections.Generic;
 using UnityEngine;
 

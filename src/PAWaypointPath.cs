@@ -1,3 +1,4 @@
+using PA;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -83,7 +83,15 @@ namespace UnityEngine
             if (b == null || b.awoken || b.destroyed) return;
             b.awoken = true;
             Call(b, "Awake");
-            if (b.enabled && b.gameObject.activeInHierarchy && !b.destroyed) Call(b, "OnEnable");
+            if (b.enabled && b.gameObject.activeInHierarchy && !b.destroyed) SetEnabled(b, true);
+        }
+
+        // OnEnable and OnDisable come in pairs: OnDisable only after an OnEnable.
+        internal static void SetEnabled(Behaviour b, bool on)
+        {
+            if (b.enableCalled == on) return;
+            b.enableCalled = on;
+            Call(b, on ? "OnEnable" : "OnDisable");
         }
 
         // Runs a change of activation or parenting and sends Awake/OnEnable/OnDisable where it changes activeInHierarchy.
@@ -103,11 +111,11 @@ namespace UnityEngine
                     if (now)
                     {
                         if (!b.awoken) Awaken(b);
-                        else if (b.enabled) Call(b, "OnEnable");
+                        else if (b.enabled) SetEnabled(b, true);
                     }
                     else if (b.awoken)
                     {
-                        if (b.enabled) Call(b, "OnDisable");
+                        SetEnabled(b, false);
                         if (b is MonoBehaviour) Coroutines.Stop((MonoBehaviour)b, x => true);
                     }
                 }
@@ -142,7 +150,7 @@ namespace UnityEngine
             var b = c as Behaviour;
             if (b != null && b.awoken)
             {
-                if (b.enabled && b.gameObject.activeInHierarchy) Call(b, "OnDisable");
+                SetEnabled(b, false);
                 Call(b, "OnDestroy");
             }
             if (b is MonoBehaviour) { Coroutines.Stop((MonoBehaviour)b, x => true); CancelInvoke((MonoBehaviour)b, null); }

@@ -200,7 +200,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         private bool isEnabled = true;
-        internal bool awoken;
+        internal bool awoken, enableCalled;
         public bool enabled
         {
             get { return isEnabled; }
@@ -208,7 +208,7 @@ namespace UnityEngine
             {
                 if (isEnabled == value) return;
                 isEnabled = value;
-                if (awoken && gameObject.activeInHierarchy) Engine.Call(this, value ? "OnEnable" : "OnDisable");
+                if (awoken && gameObject.activeInHierarchy) Engine.SetEnabled(this, value);
             }
         }
         public bool isActiveAndEnabled { get { return !destroyed && isEnabled && gameObject.activeInHierarchy; } }
@@ -390,7 +390,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
                     if (f.GetValue(target) != null) continue;
                     object value = Create(f.FieldType, depth);
                     if (value != null) f.SetValue(target, value);

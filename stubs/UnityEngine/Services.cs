@@ -101,6 +101,11 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() { return buildIndex >= 0; }
     }
 
+    public static class SceneUtility
+    {
+        public static string GetScenePathByBuildIndex(int buildIndex) { return SceneManager.NameOf(buildIndex); }
+    }
+
     public static class SceneManager
     {
         private static readonly List<KeyValuePair<string, Action>> buildList = new List<KeyValuePair<string, Action>>();
@@ -119,6 +124,7 @@ namespace UnityEngine.SceneManagement
             active = new Scene { buildIndex = -1, name = "" };
         }
 
+        internal static string NameOf(int index) { return index >= 0 && index < buildList.Count ? buildList[index].Key : ""; }
         private static int IndexOf(string sceneName) { return buildList.FindIndex(s => s.Key == sceneName || s.Key.EndsWith("/" + sceneName)); }
 
         // Called during a frame, the load happens at the end of that frame, as in Unity.

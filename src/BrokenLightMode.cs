@@ -1,0 +1,4 @@
+public enum BrokenLightMode
+{
+    Off, On, Flickering
+}

@@ -1,0 +1,4 @@
+public enum InterestInPlace
+{
+    Low, Medium, High
+}

@@ -1,0 +1,4 @@
+public enum NavigationLoopMode
+{
+    Loop, PingPong, Random
+}
