@@ -102,6 +102,8 @@ public class PAWaypointPath : PAPath
         // Segment i runs from point i to point i+1; t is a plain linear fraction, which is also
         // the arc fraction on a straight line.
         int p = curveIndex;
+        // curveIndex equal to curveCount is the end of the path: the last point.
+        if (p == controlPoints.Count - 1) return controlPoints[p];
         Vector3 p0 = controlPoints[p];
         Vector3 p1 = controlPoints[p+1];
         return Vector3.Lerp(p0, p1, t);
@@ -126,7 +128,8 @@ public class PAWaypointPath : PAPath
         }
         if (controlPoints.Count > (p + 1))
         {
-            p2 = controlPoints[p + 1];
+            // p3 defaults to the segment's end, so the last segment keeps its own direction.
+            p3 = p2 = controlPoints[p + 1];
         }
         if (controlPoints.Count > (p + 2))
         {

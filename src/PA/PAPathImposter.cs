@@ -24,6 +24,12 @@ namespace PA
 			return mimicPath.CalculatePathPoint(reverse?1.0f-t:t);
 		}
 
+		// The imposter has no points of its own: its length, read by travellers, is the mimicked path's.
+		public override void SetControlPoints()
+		{
+			_fPathLength = mimicPath.pathLength;
+		}
+
 		public override float GetCurveIndex(float t)
 		{
 			return mimicPath.GetCurveIndex(reverse?1.0f-t:t);

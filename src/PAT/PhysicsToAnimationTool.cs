@@ -12,8 +12,23 @@ namespace PAT
         public string CurrentRoot = string.Empty;
         [HideInInspector]
         public int CurrentNumberObjects;
+        public float FramesPerSecond = 30;
+        public int MaximumNumberOfPoints = 1000;
 
         public AnimationClip Clip { get; private set; }
+
+        // Starts the recording: every object below the root gets a PTAScript that reports back here.
+        void Start()
+        {
+            foreach (Transform child in GetComponentsInChildren<Transform>())
+            {
+                if (child == transform) continue;
+                PTAScript recorder = child.gameObject.AddComponent<PTAScript>();
+                recorder.Parent = transform;
+                recorder.FramesPerSecond = FramesPerSecond;
+                recorder.MaximumNumberOfPoints = MaximumNumberOfPoints;
+            }
+        }
 
         public void AddAnimation(string path, string property, AnimationCurve curve)
         {

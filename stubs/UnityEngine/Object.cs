@@ -65,7 +65,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 found.AddRange(go.components.Where(type.IsInstanceOfType));
             }
-            return found.ToArray();
+            // An array of the requested type, as Unity gives, so `as T[]` works.
+            var typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
     }
 
