@@ -76,7 +76,7 @@ public class InitScene : MonoBehaviour
 		duration *= 0.25f;
 		// Kills every running tween, not only these panels', so earlier fades do not fight the new
 		// ones.
-		DOTween.Kill(false);
+		DOTween.KillAll(false);
 		for (int i = 0; i < panels.Count; ++i) {
 			InstructionsPanel p = panels[i];
 			if (p != panel) {

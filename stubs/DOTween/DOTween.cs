@@ -66,8 +66,6 @@ namespace DG.Tweening
             roots.RemoveAll(t => !t.active);
             return n;
         }
-        // DOTween.Kill(false) in the scripts means "kill every tween" (see InitScene).
-        public static int Kill(bool complete) { return KillAll(complete); }
         public static int KillAll(bool complete = false)
         {
             Tween[] all = roots.ToArray();
