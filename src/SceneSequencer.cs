@@ -155,7 +155,11 @@ public class SceneSequencer : MonoBehaviour
         // starts.
         yield return null;
         asyncLoad = LoadLevelIfPurchased(sceneIndex, true);
-        yield return asyncLoad;
+        while (!asyncLoad.isDone)
+        {
+            if (OnSceneLoading != null) OnSceneLoading(asyncLoad.progress);
+            yield return null;
+        }
         asyncLoad = null;
     }
 
