@@ -35,9 +35,8 @@ public class BezierPathSwapper : MonoBehaviour
             }
         }
 
-        // The window is closed using the curve after the next one, so exitNode + 1 must be a valid
-        // curve index.
-        exitMaxPosition = exitMinPosition + originalPath.curveLengths[exitNode + 1];
+        // The window is the curve that starts at exitNode.
+        exitMaxPosition = exitMinPosition + originalPath.curveLengths[exitNode];
         exitPositions = new[] { exitMinPosition, exitMaxPosition };
         // The exit window maps onto the first curve of the alternative path.
         entryPositions = new[] { 0, alternativePath.curveLengths[0] };
