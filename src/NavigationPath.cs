@@ -113,7 +113,7 @@ public class NavigationPath:Navigatable{
     }
 
     private Vector3 GetRandomPosition(Vector3 previousPoint, List<Transform> points){
-        return points[Random.Range(0,points.Count-1)].position;
+        return points[Random.Range(0,points.Count)].position;
     }
 
     /// <summary>
@@ -155,13 +155,13 @@ public class NavigationPath:Navigatable{
             }
         
         } else {
-            // Other modes take the first total/2 points and the last total/2 points, wrapping
-            // around index 0. The pivot is not used. An odd total loses one point.
+            // Other modes take total/2 points from the pivot on and total/2 points before it,
+            // wrapping around the ends. An odd total loses one point.
             for (int i = 0; i < (total / 2); ++i){
-                calculated.Add(controlPoints [(int)Mathf.Repeat (i, controlPoints.Count)]);
+                calculated.Add(controlPoints [(int)Mathf.Repeat (pivotIndex + i, controlPoints.Count)]);
             }
             for (int i = -(total / 2); i < 0; ++i){
-                calculated.Add(controlPoints [(int)Mathf.Repeat (i, controlPoints.Count)]);
+                calculated.Add(controlPoints [(int)Mathf.Repeat (pivotIndex + i, controlPoints.Count)]);
             }
         }
         return calculated;

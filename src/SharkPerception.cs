@@ -4,15 +4,15 @@ using RAIN.Entities.Aspects;
 using RAIN.Perception.Sensors;
 
 /// <summary>
-/// Runs the shark's sensors every frame, the visual one for the body and the noise one for sounds,
-/// and hands the AspectInterest of each sensed aspect to SharkAI.DetectedAspect, once per frame even
-/// when both sensors find it.
+/// Runs the shark's sensors every frame, the visual one for the body aspect and the noise one for
+/// every other aspect, and hands the AspectInterest of each sensed aspect to SharkAI.DetectedAspect.
 /// </summary>
 public class SharkPerception : MonoBehaviour
 {
     public SharkAI shark;
     public VisualSensor bodySensor;
     public SharkNoiseSensor noiseSensor;
+    public string bodyAspectName = "Body";
 
     private List<AspectInterest> sensed = new List<AspectInterest>();
 
@@ -27,8 +27,8 @@ public class SharkPerception : MonoBehaviour
     void Update()
     {
         sensed.Clear();
-        Sense(bodySensor);
-        Sense(noiseSensor);
+        Sense(bodySensor, true);
+        Sense(noiseSensor, false);
 
         foreach (var interest in sensed)
         {
@@ -36,15 +36,15 @@ public class SharkPerception : MonoBehaviour
         }
     }
 
-    private void Sense(VisualSensor sensor)
+    private void Sense(VisualSensor sensor, bool body)
     {
         if (sensor == null || !sensor.isActiveAndEnabled)
         {
             return;
         }
-        foreach (RAINAspect aspect in sensor.Sense())
+        foreach (RAINAspect aspect in sensor.Sense(body ? bodyAspectName : null))
         {
-            if (aspect.Entity == null || aspect.Entity.Form == null)
+            if ((!body && aspect.AspectName == bodyAspectName) || aspect.Entity == null || aspect.Entity.Form == null)
             {
                 continue;
             }
