@@ -366,6 +366,9 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetState();
             Application.isPlaying = true;
             QuitRequested = false;
+            VR.VRSettings.enabled = false;
+            VR.VRSettings.loadedDeviceName = "";
+            Analytics.Analytics.Events.Clear();
             ResetPhysics();
             ResetAudio();
             ResetRendering();
