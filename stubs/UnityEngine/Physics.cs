@@ -48,27 +48,12 @@ namespace UnityEngine
         // Ray against the box in the transform's local space; distances agree because the map is affine.
         internal bool CastBox(Vector3 center, Vector3 size, Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
         {
-            distance = 0f; normal = Vector3.zero;
             Vector3 p = transform.InverseTransformPoint(origin), d = transform.InverseTransformVector(dir);
-            Vector3 h = new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)) * 0.5f;
-            float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
-            int axis = -1; float sign = 0f;
-            for (int i = 0; i < 3; i++)
-            {
-                float lo = center[i] - h[i], hi = center[i] + h[i];
-                if (Math.Abs(d[i]) < 1e-12f) { if (p[i] < lo || p[i] > hi) return false; continue; }
-                float t1 = (lo - p[i]) / d[i], t2 = (hi - p[i]) / d[i];
-                float s = -1f;
-                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; s = 1f; }
-                if (t1 > tNear) { tNear = t1; axis = i; sign = s; }
-                if (t2 < tFar) tFar = t2;
-                if (tNear > tFar) return false;
-            }
-            if (axis < 0 || tNear < 0f) return false;
-            Vector3 n = Vector3.zero, scale = transform.lossyScale;
-            n[axis] = sign / (Math.Abs(scale[axis]) < 1e-12f ? 1f : scale[axis]);
-            distance = tNear;
-            normal = (transform.rotation * n).normalized;
+            var local = new Bounds(center, new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
+            if (!CastAabb(local, p, d, out distance, out normal)) return false;
+            Vector3 scale = transform.lossyScale;
+            for (int i = 0; i < 3; i++) if (normal[i] != 0f) normal[i] /= Math.Abs(scale[i]) < 1e-12f ? 1f : scale[i];
+            normal = (transform.rotation * normal).normalized;
             return true;
         }
 
