@@ -19,9 +19,7 @@ public class BreathTests : EngineTest, IDisposable
     private AudioSource bubblesSound;
     private readonly List<float> breaths = new List<float>(), strengths = new List<float>();
 
-    public BreathTests() { AutomaticBreath.Automatic = false; Pedometer.MasterEnableDetection = true; }
-
-    public new void Dispose() { base.Dispose(); AutomaticBreath.Automatic = false; Pedometer.MasterEnableDetection = false; }
+    public BreathTests() { Pedometer.MasterEnableDetection = true; }
 
     // Microphone sound at 44.1 kHz: a breath is a broadband hiss, the room a faint one; a hum is a pure tone.
     private static void Hear(float seconds, float amplitude, int seed = 1)

@@ -9,7 +9,7 @@ using UnityEngine.Audio;
 using Xunit;
 using Alert = SharkAI.AlertMode;
 
-public class SharkTests : EngineTest, IDisposable
+public class SharkTests : EngineTest
 {
     const float Frame = 1f / 60f;
     GameObject player;
@@ -19,8 +19,6 @@ public class SharkTests : EngineTest, IDisposable
     SharkAI shark;
     AudioSource voice;
     AudioClip curiousClip = AudioClip.Create("Curious", 1, 1, 44100, false), attackClip = AudioClip.Create("Attack", 1, 1, 44100, false);
-
-    void IDisposable.Dispose() { Pedometer.MasterEnableDetection = false; AutomaticBreath.Automatic = false; Dispose(); }
 
     static NavigationPath Route(NavigationLoopMode mode, float z, int count = 4)
     {

@@ -11,9 +11,6 @@ public class StepTests : EngineTest, IDisposable
     private PlayerController controller;
     private readonly List<PeakInformation> steps = new List<PeakInformation>();
 
-    // The static switch outlives the scene: give it back as the game starts (off).
-    public new void Dispose() { base.Dispose(); Pedometer.MasterEnableDetection = false; }
-
     // A dive as its scene holds it: a floor (top at y 0) and the diver standing on it, with its Pedometer,
     // PlayerController and the main camera as its head; `extra` adds components before the diver wakes.
     private void BuildDiver(Action<GameObject> extra = null)

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Analytics;
 
 // Base of the job tests: each test starts on a fresh stand-in engine with empty PlayerPrefs.
 public abstract class EngineTest : IDisposable
@@ -11,10 +10,17 @@ public abstract class EngineTest : IDisposable
     {
         Host.Reset();
         PlayerPrefs.DeleteAll();
-        Analytics.Events.Clear();
+        ResetGameStatics();
     }
 
-    public void Dispose() { Host.Reset(); }
+    public void Dispose() { Host.Reset(); ResetGameStatics(); }
+
+    // The game's switches that outlive a scene, as the game starts: walking and automatic breathing off.
+    private static void ResetGameStatics()
+    {
+        Pedometer.MasterEnableDetection = false;
+        AutomaticBreath.Automatic = false;
+    }
 
     protected static GameObject Make(string name, Vector3 position = default(Vector3), Transform parent = null)
     {
