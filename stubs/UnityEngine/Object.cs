@@ -285,6 +285,7 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentT) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Can't set the parent of " + name + ": " + p.name + " is itself or one of its children"); return; }
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scl = lossyScale;
             Engine.ChangeHierarchy(this, () =>
             {

@@ -266,6 +266,13 @@ public class PropsTests : EngineTest
         Assert.False(hit.animator.GetBool("dead") || blood.Active || hit.blood.isPlaying);
         Assert.True(traveler.path == wander && bone.isTrigger && sand.isPlaying && RenderSettings.fogColor.r == 0f);
         Assert.Equal(canon.transform, harpoon.transform.parent);
+
+        // A second hit: the harpoon sticks to the blood left on the body, which keeps its parent.
+        RunUntil(() => hit.transform.position.z > 12.5f, 5f);
+        Leave(0.05f);
+        Touch(canon);
+        Host.Run(0.1f);
+        Assert.True(hit.blood.isPlaying && harpoon.transform.IsChildOf(hit.bodyRoot) && hit.blood.transform.IsChildOf(hit.bodyRoot));
     }
 
     static NavigationPath Nav(float x)
