@@ -20,8 +20,8 @@ public class Purchaser
         if (onPurchaseEvent != null) onPurchaseEvent(false, productId);
     }
 
-    // For tests only: the store reports a paid purchase of the product.
-    public void CompletePurchaseForTest(string productId)
+    // For tests only (internal, visible to the tests' assembly): the store reports a paid purchase of the product.
+    internal void CompletePurchaseForTest(string productId)
     {
         if (onPurchaseEvent != null) onPurchaseEvent(true, productId);
     }
