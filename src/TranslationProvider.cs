@@ -12,23 +12,10 @@ public class TranslationProvider : MonoBehaviour
     /// </summary>
     public string textFile = "Texts/English";
 
-    private Dictionary<string, string> loadedParagraphs;
-    private string loadedFile;
-
     /// <summary>
-    /// Key to text. Read again if textFile changed since the last read.
+    /// Key to text, read in Awake.
     /// </summary>
-    protected Dictionary<string, string> paragraphs
-    {
-        get
-        {
-            if (loadedParagraphs == null || loadedFile != textFile)
-            {
-                LoadParagraphs();
-            }
-            return loadedParagraphs;
-        }
-    }
+    protected Dictionary<string, string> paragraphs { get; private set; }
 
     public string this[string key]
     {
@@ -50,8 +37,7 @@ public class TranslationProvider : MonoBehaviour
 
     private void LoadParagraphs()
     {
-        loadedFile = textFile;
-        loadedParagraphs = new Dictionary<string, string>();
+        paragraphs = new Dictionary<string, string>();
 
         TextAsset asset = Resources.Load<TextAsset>(textFile);
         if (asset == null)
@@ -71,7 +57,7 @@ public class TranslationProvider : MonoBehaviour
             string key = line.Substring(0, separator).Trim();
             if (key.Length > 0)
             {
-                loadedParagraphs[key] = line.Substring(separator + 1).Trim().Replace("\\n", "\n");
+                paragraphs[key] = line.Substring(separator + 1).Trim().Replace("\\n", "\n");
             }
         }
     }

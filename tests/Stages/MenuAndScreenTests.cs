@@ -137,9 +137,12 @@ public class MenuAndScreenTests : EngineTest
     {
         SetField(null, typeof(RandomTips), "firstTip", true); // as at launch
         var diver = Add<PlayerController>("Diver");
-        var tips = Add<RandomTips>("Tips");
+        var tipsObject = Make("Tips");
+        tipsObject.SetActive(false); // the inspector's text file is set before Awake reads it
+        var tips = tipsObject.AddComponent<RandomTips>();
         tips.textFile = "Texts/Tips";
-        tips.gameObject.AddComponent<TextMeshProUGUI>();
+        tipsObject.AddComponent<TextMeshProUGUI>();
+        tipsObject.SetActive(true);
         var root = Make("Credits", new Vector3(0, 0, 5));
         root.SetActive(false);
         root.AddComponent<RectTransform>();
