@@ -90,9 +90,8 @@ public class BreathThresoldCalculator
 
         var clusterVolumeCenter = subcluster.Average(s => s.y);
 
-        // Takes the first group1.Count samples of the cleaned list by order, not the samples that
-        // fell into group1.
-        var takenSamples = list.Take(group1.Count);
+        // The samples that fell into group1: a point's x is its sample's index times 0.001.
+        var takenSamples = group1.Select(p => list[Mathf.RoundToInt(p.x / 0.001f)]);
 
         // Example: average noisiness 0.4 and minimum 0.2 give reset 0.3, or 0.336 when
         // DetectHeadset.Detect() is false. Noise is then 0.045 or 0.0504.
@@ -146,8 +145,12 @@ public class BreathThresoldCalculator
         }
 
         // Remove reset
+        if (items.Count == 0)
+        {
+            return items;
+        }
         var resetVolume = items.Min(sample => sample.breathiness);
-        // Every sample equal to the minimum is removed, not just one. Min throws on an empty list.
+        // Every sample equal to the minimum is removed, not just one.
         foreach (var item in items.FindAll(sample => sample.breathiness == resetVolume))
         {
             items.Remove(item);

@@ -21,12 +21,12 @@ public class BreathTests : EngineTest, IDisposable
 
     public BreathTests() { Pedometer.MasterEnableDetection = true; }
 
-    // Microphone sound at 44.1 kHz: a breath is a broadband hiss, the room a faint one; a hum is a pure tone.
-    private static void Hear(float seconds, float amplitude, int seed = 1)
+    // Microphone sound at 44.1 kHz: a breath is a broadband hiss, the room a faint one, maybe under a faint hum; a hum is a pure tone.
+    private static void Hear(float seconds, float amplitude, int seed = 1, float hum = 0f)
     {
         var random = new System.Random(seed);
         var samples = new float[(int)(seconds * 44100)];
-        for (int i = 0; i < samples.Length; i++) samples[i] = amplitude * (float)(random.NextDouble() * 2 - 1);
+        for (int i = 0; i < samples.Length; i++) samples[i] = amplitude * (float)(random.NextDouble() * 2 - 1) + hum * Mathf.Sin(2 * Mathf.PI * 200f * i / 44100f);
         Host.FeedMicrophone(samples);
     }
     private static void Breathe(float seconds, int seed = 1) { Hear(seconds, 0.3f, seed); }
@@ -162,19 +162,35 @@ public class BreathTests : EngineTest, IDisposable
         var calibrator = Off("Calibrator").AddComponent<BreathDynamicCalibrator>();
         calibrator.detector = detector;
         Wake();
-        for (int i = 0; i < 4; i++) { Breathe(1.5f, i); Hear(1f, 0.02f, 10 + i); }
+        // Breaths first, each followed by the quiet room (hiss under a hum: noisiness 0.13 to 0.33).
+        for (int i = 0; i < 4; i++) { Breathe(1.5f, i); Hear(1f, 0.0003f, 10 + i, 0.002f); }
         Host.Run(10f);
         calibrator.enabled = false;
 
         var saved = SavedCalibrations.breathData;
         Assert.True(PlayerPrefs.HasKey("Breath.breathThresold"));
         Assert.InRange(saved.breathThresold, 0.9f, 1.5f);
+        Assert.InRange(saved.resetThresold, 0.13f, 0.2f); // from the quiet samples, not the breaths heard first
         Assert.Equal(new[] { saved.noiseThresold, saved.breathThresold, saved.resetThresold },
                      new[] { detector.noiseThresold, detector.breathThresold, detector.resetThresold });
         var sent = Analytics.Events.Single(e => e.Key == "BreathCalibration").Value;
         Assert.Equal(saved.breathThresold, (float)sent["volume"]);
         var later = Add<BreathDetector>("LaterBreather");
         Assert.Equal(saved.resetThresold, later.resetThresold);
+    }
+
+    [Fact]
+    public void CalibrationOfAMutedMicrophoneSavesNothingAndLetsTheDetectorGo()
+    {
+        Breather();
+        var calibrator = Off("Calibrator").AddComponent<BreathDynamicCalibrator>();
+        calibrator.detector = detector;
+        Wake();
+        Silence(10f);
+        Host.Run(10f);
+        calibrator.enabled = false;
+        Assert.False(PlayerPrefs.HasKey("Breath.breathThresold"));
+        Assert.Null(detector.OnAnyBreath);
     }
 
     [Fact]
