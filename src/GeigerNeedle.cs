@@ -21,10 +21,11 @@ public class GeigerNeedle : MonoBehaviour
 
 	void Start()
 	{
-		// With nothing to measure, the needle parks at minRotation and this component removes
-		// itself, so Update never reads null transforms.
+		// With nothing to measure, the needle parks at minRotation and this component disables and
+		// removes itself, so Update never reads null transforms.
 		if (target == null || origin == null) {
 			ValueToAngle(0);
+			enabled = false;
 			Destroy (this);
 		}
 	}

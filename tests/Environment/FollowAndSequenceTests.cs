@@ -25,6 +25,8 @@ public class FollowAndSequenceTests : EnvironmentTest
         var geiger = Add<GeigerNeedle>("Needle");
         geiger.maxRotation = 90f; geiger.maxDistance = 10f;
         geiger.origin = Make("Origin").transform; geiger.target = Make("Source", new Vector3(0, 0, 5)).transform;
+        var parked = Add<GeigerNeedle>("NeedleWithoutTarget");
+        parked.minRotation = 20f;
         Add<GvrArmModel>("ArmModel");
         var arm = Add<DiverArmModel>("Arm");
         Host.SetGvrArmPose(new Vector3(1.2f, 1.7f, 3.4f), Quaternion.identity);
@@ -38,6 +40,7 @@ public class FollowAndSequenceTests : EnvironmentTest
         Assert.True(Quaternion.Angle(Quaternion.Euler(10, 30, 0), helmet.transform.rotation) < 0.1f);
         Assert.Equal(new Vector4(4, 5, 6, 0), Shader.GetGlobalVector("_PlayerPos"));
         Assert.Equal(56.25f, geiger.transform.localEulerAngles.y, 3);
+        Assert.True(parked.transform.localEulerAngles.y == 20f && parked == null);
         Near(new Vector3(1.2f, 1.7f, 3.4f), arm.transform.localPosition);
         Host.SetGvrArmPose(new Vector3(1, 2, 3.1f), Quaternion.identity);
         Host.Step();
