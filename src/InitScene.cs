@@ -43,12 +43,11 @@ public class InitScene : MonoBehaviour
 		int nextIndex = panels.FindIndex( delegate(InstructionsPanel p) { return p == panel;});
 
 		if (nextIndex + 1 < panels.Count) {
-			// Skips panels that decline to show. If every later panel declines the index runs past
-			// the list and fails.
-			while (!panels[nextIndex + 1].ShouldShow()) {
+			// Skips panels that decline to show. If every later panel declines, none is shown.
+			while (nextIndex + 1 < panels.Count && !panels[nextIndex + 1].ShouldShow()) {
 				++nextIndex;
 			}
-			ShowPanel(panels[nextIndex + 1], transitionDuration);
+			if (nextIndex + 1 < panels.Count) ShowPanel(panels[nextIndex + 1], transitionDuration);
 
             // Skip appears only after the first panel is done.
             SkippButton.SetActive(true);

@@ -198,6 +198,18 @@ public class InstructionsTests : EngineTest
     }
 
     [Fact]
+    public void B1_WhenEveryLaterPanelDeclinesTheFinishedOneStays()
+    {
+        StartScene(false); // automatic breathing: the breath panel declines to show
+        init.panels.RemoveRange(2, 3);
+        Host.Run(0.1f);
+        Click(next);
+        Host.Run(1.5f);
+        Assert.Same(earphones, Current());
+        Assert.True(skip.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void B2_EarphonesPanelFollowsTheMicrophoneAndTheToggle()
     {
         StartScene(false);
