@@ -117,6 +117,8 @@ public class PAWaypointPath : PAPath
         }
 
         int p = curveIndex;
+        // curveIndex equal to curveCount is the end of the path: the last segment's direction.
+        if (p == controlPoints.Count - 1) return (controlPoints[p] - controlPoints[p - 1]).normalized;
         Vector3 p0 = controlPoints[p];
         Vector3 p1 = controlPoints[p];
         Vector3 p2 = controlPoints[p];

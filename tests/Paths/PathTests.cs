@@ -95,6 +95,7 @@ public class PathTests : EngineTest
         Near(V(10, 0, 5), path.CalculatePathPoint(0.5f).position);
         Near(Vector3.right, path.CalculatePathPoint(0f).direction);
         Near(Vector3.left, path.CalculatePathPoint(5f / 6f).direction);
+        Near(Vector3.left, path.CalculatePathPoint(1f).direction);
         Near(V(0, 0, 10), imposter.CalculatePathPoint(0f).position);
 
         // 5 of 30 units walked on the imposter are the mimic's 25th unit, on its last side.
