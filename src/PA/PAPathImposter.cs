@@ -15,13 +15,18 @@ namespace PA
 
 		public override PAPathPoint CalculatePathPoint(float t, float bankValue)
 		{
-			// Reversal maps t to 1 - t, so the imposter walks the mimicked path from end to start.
-			return mimicPath.CalculatePathPoint(reverse?1.0f-t:t, bankValue);
+			// Reversal maps t to 1 - t, so the imposter walks the mimicked path from end to start,
+			// and negates the direction to face that way.
+			PAPathPoint point = mimicPath.CalculatePathPoint(reverse?1.0f-t:t, bankValue);
+			point.direction *= reverse?-1:1;
+			return point;
 		}
 
 		public override PAPathPoint CalculatePathPoint(float t)
 		{
-			return mimicPath.CalculatePathPoint(reverse?1.0f-t:t);
+			PAPathPoint point = mimicPath.CalculatePathPoint(reverse?1.0f-t:t);
+			point.direction *= reverse?-1:1;
+			return point;
 		}
 
 		// The imposter has no points of its own: its length, read by travellers, is the mimicked path's.

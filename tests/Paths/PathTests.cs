@@ -97,10 +97,12 @@ public class PathTests : EngineTest
         Near(Vector3.left, path.CalculatePathPoint(5f / 6f).direction);
         Near(Vector3.left, path.CalculatePathPoint(1f).direction);
         Near(V(0, 0, 10), imposter.CalculatePathPoint(0f).position);
+        Near(Vector3.right, imposter.CalculatePathPoint(0.1f, 0.1f).direction);
 
         // 5 of 30 units walked on the imposter are the mimic's 25th unit, on its last side.
         Host.Run(0.5f, 0.02f);
         Near(V(5, 0, 10), walker.transform.position, 0.3f);
+        Near(Vector3.right, walker.transform.forward);
     }
 
     [Fact]
