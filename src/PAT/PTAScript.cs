@@ -118,15 +118,14 @@ namespace PAT
             AnimationClip ActualAnimationClip = new AnimationClip();
             ActualAnimationClip.name = CurrentObject.name;
 
-            // Arrays keep MaximumNumberOfPoints length, so slots past CurrentVectorPosition stay
-            // default keyframes at time 0.
-            Keyframe[] Key1 = new Keyframe[MaximumNumberOfPoints];
-            Keyframe[] Key2 = new Keyframe[MaximumNumberOfPoints];
-            Keyframe[] Key3 = new Keyframe[MaximumNumberOfPoints];
-            Keyframe[] Key4 = new Keyframe[MaximumNumberOfPoints];
-            Keyframe[] Key5 = new Keyframe[MaximumNumberOfPoints];
-            Keyframe[] Key6 = new Keyframe[MaximumNumberOfPoints];
-            Keyframe[] Key7 = new Keyframe[MaximumNumberOfPoints];
+            // One key per sample taken; unused slots would become keys at time 0.
+            Keyframe[] Key1 = new Keyframe[CurrentVectorPosition];
+            Keyframe[] Key2 = new Keyframe[CurrentVectorPosition];
+            Keyframe[] Key3 = new Keyframe[CurrentVectorPosition];
+            Keyframe[] Key4 = new Keyframe[CurrentVectorPosition];
+            Keyframe[] Key5 = new Keyframe[CurrentVectorPosition];
+            Keyframe[] Key6 = new Keyframe[CurrentVectorPosition];
+            Keyframe[] Key7 = new Keyframe[CurrentVectorPosition];
 
             for (int i = 0; i < CurrentVectorPosition; i++)
             {

@@ -244,6 +244,7 @@ public class PathTests : EngineTest
         var armX = tool.Clip.curves.Single(c => c.path == "Arm" && c.propertyName == "localPosition.x").curve;
         Assert.All(armX.keys, k => Assert.Equal(2 * k.time, k.value, 3));
         Assert.InRange(armX.keys.Max(k => k.time), 0.4f, 0.5f);
+        Assert.Equal(armX.keys.Select(k => k.time).Distinct().Count(), armX.keys.Length);
         var handZ = tool.Clip.curves.Single(c => c.path == "Arm/Hand" && c.propertyName == "localPosition.z").curve;
         Assert.Equal(1f, handZ.keys.Last().value);
     }
