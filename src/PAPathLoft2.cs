@@ -164,9 +164,8 @@ public class PAPathLoft2 : MonoBehaviour {
 		for (int i = 0; i<requiredDivisions; i++) {
 			float t = (float)i/(float)(requiredDivisions-1)*(endPoint-startPoint) + startPoint;
 			
-			// The twist curve is multiplied by 360, so the default curve ending at 360 reaches
-			// 129600 degrees at t of 1.
-			float twistVal = twist.Evaluate(t)*360;
+			// The twist curve is in degrees, so the default curve ending at 360 makes one full turn.
+			float twistVal = twist.Evaluate(t);
 			
 			// generate one point			
             PAPath.PAPathPoint point = path.CalculatePathPoint(t);
