@@ -206,9 +206,8 @@ public class PAPathLoft2 : MonoBehaviour {
                 if (uvMode == UVMode.Normalized) {
                     uv.y = t;
                 } else if (uvMode == UVMode.NormalizedCropped) {
-					// Divides by the ring count, not by count minus 1, so the last ring ends just
-					// short of 1.
-					uv.y = (float)i/(float)requiredDivisions;
+					// Divides by count minus 1, as t does, so the last ring ends at 1.
+					uv.y = (float)i/(float)(requiredDivisions-1);
 				} else if (uvMode == UVMode.Aspect) {
 					// Aspect mode scales V by path length over shape length so texels keep roughly
 					// square proportions.

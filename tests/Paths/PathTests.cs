@@ -185,7 +185,7 @@ public class PathTests : EngineTest
         var path = Bezier(false, Line);
         var shape = Waypoints(V(-1, 0, 0), V(0, 1, 0), V(1, 0, 0));
         var loft = Loaded<PAPathLoft>(l => { l.loftShape = shape; l.loftingPath = path; l.loft = true; });
-        var loft2 = Loaded<PAPathLoft2>(l => { l.divisions = 3; l.twist = AnimationCurve.Linear(0, 0, 1, 90); l.width = AnimationCurve.Linear(0, 1, 1, 2); });
+        var loft2 = Loaded<PAPathLoft2>(l => { l.divisions = 3; l.uvMode = PAPathLoft2.UVMode.NormalizedCropped; l.twist = AnimationCurve.Linear(0, 0, 1, 90); l.width = AnimationCurve.Linear(0, 1, 1, 2); });
         loft2.path = path;
         loft2.shape = shape;
         var traveler = Traveler(path, 5f, false);
@@ -207,6 +207,7 @@ public class PathTests : EngineTest
         Assert.Equal(2 * 6 * 4, mesh2.triangles.Length);
         Near(V(-1.155f, -0.478f, 5), mesh2.vertices[3]);
         Near(V(-2, 0, 20), mesh2.vertices[13]);
+        Assert.Equal(1f, mesh2.uv[13].y, 3);
 
         Assert.Equal(5f, tracker.velocity, 2);
         traveler.Stop();
