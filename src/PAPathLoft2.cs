@@ -164,9 +164,8 @@ public class PAPathLoft2 : MonoBehaviour {
 		for (int i = 0; i<requiredDivisions; i++) {
 			float t = (float)i/(float)(requiredDivisions-1)*(endPoint-startPoint) + startPoint;
 			
-			// The twist curve is multiplied by 360, so the default curve ending at 360 reaches
-			// 129600 degrees at t of 1.
-			float twistVal = twist.Evaluate(t)*360;
+			// The twist curve is in degrees, so the default curve ending at 360 makes one full turn.
+			float twistVal = twist.Evaluate(t);
 			
 			// generate one point			
             PAPath.PAPathPoint point = path.CalculatePathPoint(t);
@@ -207,9 +206,8 @@ public class PAPathLoft2 : MonoBehaviour {
                 if (uvMode == UVMode.Normalized) {
                     uv.y = t;
                 } else if (uvMode == UVMode.NormalizedCropped) {
-					// Divides by the ring count, not by count minus 1, so the last ring ends just
-					// short of 1.
-					uv.y = (float)i/(float)requiredDivisions;
+					// Divides by count minus 1, as t does, so the last ring ends at 1.
+					uv.y = (float)i/(float)(requiredDivisions-1);
 				} else if (uvMode == UVMode.Aspect) {
 					// Aspect mode scales V by path length over shape length so texels keep roughly
 					// square proportions.

@@ -95,11 +95,14 @@ public class PathTests : EngineTest
         Near(V(10, 0, 5), path.CalculatePathPoint(0.5f).position);
         Near(Vector3.right, path.CalculatePathPoint(0f).direction);
         Near(Vector3.left, path.CalculatePathPoint(5f / 6f).direction);
+        Near(Vector3.left, path.CalculatePathPoint(1f).direction);
         Near(V(0, 0, 10), imposter.CalculatePathPoint(0f).position);
+        Near(Vector3.right, imposter.CalculatePathPoint(0.1f, 0.1f).direction);
 
         // 5 of 30 units walked on the imposter are the mimic's 25th unit, on its last side.
         Host.Run(0.5f, 0.02f);
         Near(V(5, 0, 10), walker.transform.position, 0.3f);
+        Near(Vector3.right, walker.transform.forward);
     }
 
     [Fact]
@@ -182,7 +185,7 @@ public class PathTests : EngineTest
         var path = Bezier(false, Line);
         var shape = Waypoints(V(-1, 0, 0), V(0, 1, 0), V(1, 0, 0));
         var loft = Loaded<PAPathLoft>(l => { l.loftShape = shape; l.loftingPath = path; l.loft = true; });
-        var loft2 = Loaded<PAPathLoft2>(l => { l.divisions = 3; l.twist = AnimationCurve.Linear(0, 0, 1, 0); l.width = AnimationCurve.Linear(0, 1, 1, 2); });
+        var loft2 = Loaded<PAPathLoft2>(l => { l.divisions = 3; l.uvMode = PAPathLoft2.UVMode.NormalizedCropped; l.twist = AnimationCurve.Linear(0, 0, 1, 90); l.width = AnimationCurve.Linear(0, 1, 1, 2); });
         loft2.path = path;
         loft2.shape = shape;
         var traveler = Traveler(path, 5f, false);
@@ -202,8 +205,9 @@ public class PathTests : EngineTest
         var mesh2 = loft2.GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(3 * 5, mesh2.vertices.Length);
         Assert.Equal(2 * 6 * 4, mesh2.triangles.Length);
-        Near(V(-1.25f, 0, 5), mesh2.vertices[3]);
-        Near(V(0, 2, 20), mesh2.vertices[13]);
+        Near(V(-1.155f, -0.478f, 5), mesh2.vertices[3]);
+        Near(V(-2, 0, 20), mesh2.vertices[13]);
+        Assert.Equal(1f, mesh2.uv[13].y, 3);
 
         Assert.Equal(5f, tracker.velocity, 2);
         traveler.Stop();
@@ -241,6 +245,7 @@ public class PathTests : EngineTest
         var armX = tool.Clip.curves.Single(c => c.path == "Arm" && c.propertyName == "localPosition.x").curve;
         Assert.All(armX.keys, k => Assert.Equal(2 * k.time, k.value, 3));
         Assert.InRange(armX.keys.Max(k => k.time), 0.4f, 0.5f);
+        Assert.Equal(armX.keys.Select(k => k.time).Distinct().Count(), armX.keys.Length);
         var handZ = tool.Clip.curves.Single(c => c.path == "Arm/Hand" && c.propertyName == "localPosition.z").curve;
         Assert.Equal(1f, handZ.keys.Last().value);
     }
