@@ -290,13 +290,13 @@ public class SharkAI : CustomPathAI{
     }
 
     /// <summary>
-    /// Compared against a squared distance, so a distancePreyMouth of 2 allows about 1.41 units.
+    /// Bites when the most interesting aspect's mount point is within distancePreyMouth of the mouth.
     /// </summary>
     void OnBite(){
         if (MostInterestingAspect != null) {
             var center = MostInterestingAspect.Aspect.MountPoint;
             var distance = (center.position - mouth.position).sqrMagnitude;
-            if (distance < distancePreyMouth) {
+            if (distance < distancePreyMouth * distancePreyMouth) {
                 center.SendMessage ("Bleed", SendMessageOptions.DontRequireReceiver);
             }
         }

@@ -199,7 +199,7 @@ public class SharkTests : EngineTest
 
         shark.SendMessage("OnBite");
         Assert.DoesNotContain("Bleed", probe.received);
-        RunUntil(() => (shark.mouth.position - player.transform.position).sqrMagnitude < 1, 2);
+        RunUntil(() => (shark.mouth.position - player.transform.position).magnitude < 1.8f, 2); // within the reach of 2
         shark.SendMessage("OnBite");
         Assert.Contains("Bleed", probe.received);
         Assert.True(diver.blood.isPlaying);
