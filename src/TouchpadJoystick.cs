@@ -49,9 +49,8 @@ public class TouchpadJoystick : MonoBehaviour {
 		if (touching) {
 			// Offset is measured from the touch-down point and clamped to unit length.
 			var joy = Vector2.ClampMagnitude(RawPosition - startPosition, 1);
-			// deathZone is compared with the squared length, so offsets under about 0.27 read as
-			// zero.
-			if(joy.sqrMagnitude > deathZone) {
+			// Offsets within deathZone read as zero.
+			if(joy.sqrMagnitude > deathZone * deathZone) {
 				JoystickPosition = joy;
 			} else {
 				JoystickPosition = Vector2.zero;

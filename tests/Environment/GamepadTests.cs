@@ -48,10 +48,10 @@ public class GamepadTests : EnvironmentTest
     {
         var touchpad = TouchpadJoystick.Instance;
         Touch(0.5f, 0.5f);
-        Touch(0.6f, 0.5f);
+        Touch(0.53f, 0.5f);
         Assert.Equal(Vector2.zero, touchpad.JoystickPosition);
-        Touch(0.7f, 0.5f);
-        Assert.True(new Vector2(0.4f, 0f) == touchpad.JoystickPosition);
+        Touch(0.6f, 0.5f);
+        Assert.True(new Vector2(0.2f, 0f) == touchpad.JoystickPosition);
     }
 
     [Fact]
