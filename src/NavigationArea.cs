@@ -129,9 +129,9 @@ public class NavigationArea : Navigatable {
 		Vector3 colliderSize = seaweed.bounds.size; colliderSize.y = 0;
 
 
-		// Pushes out by the squared XZ size (a 2x3 box gives 13 units). ClosestPointOnBounds then
+		// Pushes out by the XZ size's length (a 2x3 box gives 3.61 units). ClosestPointOnBounds then
 		// pulls it back to the box edge facing the goal.
-		Vector3 projectedPush = center + (internalHitPoint - center).normalized * colliderSize.sqrMagnitude;
+		Vector3 projectedPush = center + (internalHitPoint - center).normalized * colliderSize.magnitude;
 
 
 		Vector3 colliderPoint = seaweed.ClosestPointOnBounds (projectedPush);

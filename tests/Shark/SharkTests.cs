@@ -116,6 +116,22 @@ public class SharkTests : EngineTest
     }
 
     [Fact]
+    public void AnAreaGoalInsideSeaweedIsPushedToTheTuftsEdge()
+    {
+        Host.SetLayer("Unnavigable", 8);
+        var area = Make("Area").AddComponent<NavigationArea>();
+        area.minRadious = area.maxRadious = 5;
+        UnityEngine.Random.InitState(3);
+        Vector3 goal = area.GetNextPosition(new Vector3(5, 0, 0), InterestInPlace.High);
+        var tuft = Make("Seaweed", goal + new Vector3(0.05f, 0, 0.05f));
+        tuft.layer = 8;
+        Box(tuft, new Vector3(0.3f, 1, 0.3f), false);
+        UnityEngine.Random.InitState(3);
+        Vector3 pushed = area.GetNextPosition(new Vector3(5, 0, 0), InterestInPlace.High) - tuft.transform.position;
+        Assert.Equal(0.15f, Mathf.Max(Mathf.Abs(pushed.x), Mathf.Abs(pushed.z)), 3);
+    }
+
+    [Fact]
     public void E2_StepsAndBreathsMakeNoiseTheSharkHearsAndTheSeenBodyIsAttacked()
     {
         BuildSea(new Vector3(18, 0, 6));
