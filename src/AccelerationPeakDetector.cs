@@ -96,8 +96,7 @@ public class AccelerationPeakDetector
             return null;
         }
 
-        // HollowIndex checks only the second bound: with peak 2 and factor 0.25 a dip must go
-        // below -0.5.
+        // With peak 2 and factor 0.25 a dip must lie between -3 and -0.5.
         float[] acceptableRangeHollow = new float[] { -list[peakIndex].Value * (1f + acceptableHollowFactor * 2), -list[peakIndex].Value * acceptableHollowFactor };
 
         int leftHollowIndex = HollowIndex(list.GetRange(0, peakIndex), acceptableRangeHollow);
@@ -166,7 +165,7 @@ public class AccelerationPeakDetector
                 minIndex = i;
             }
         }
-        return minimum < acceptableRangeHollow[1] ? minIndex : -1;
+        return isValueWithingRange(minimum, acceptableRangeHollow) ? minIndex : -1;
     }
 
     private void Flush(int rightHollowIndex)

@@ -62,6 +62,11 @@ public class StepTests : EngineTest, IDisposable
         pedometer.LocalEnableDetection = false;
         Walk(4);
         Assert.Equal(5, steps.Count);
+
+        // Dips twice as deep as the peaks, past the acceptable 1.5 times the peak: no steps.
+        pedometer.LocalEnableDetection = true;
+        Feed(i => i < 216 ? 0.3f * Mathf.Sin(2 * Mathf.PI * i / 36) * (i % 36 < 18 ? 1 : 2) : 0f, 276);
+        Assert.Equal(5, steps.Count);
     }
 
     // The calibration rig: a calibrating Pedometer watched by a PedometerDynamicCalibrator.
