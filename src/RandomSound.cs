@@ -46,9 +46,8 @@ public class RandomSound : MonoBehaviour
 		{
 			float clipLength = PlayRandomSound();
 			// The wait counts from when this clip started, so it covers the clip's estimated
-			// length plus an integer pause; Random.Range on ints excludes maxDelay, so 0 and 3
-			// give 0 to 2 seconds.
-			waitingTime = clipLength + Random.Range(minDelay, maxDelay);
+			// length plus an integer pause from minDelay to maxDelay seconds, both included.
+			waitingTime = clipLength + Random.Range(minDelay, maxDelay + 1);
 			lastPlayingTime = Time.time;
 		}
 	}

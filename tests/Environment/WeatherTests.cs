@@ -120,6 +120,28 @@ public class WeatherTests : EnvironmentTest
     }
 
     [Fact]
+    public void RandomSoundsPauseFromMinDelayUpToMaxDelaySeconds()
+    {
+        UnityEngine.Random.InitState(1);
+        var ambient = Off("Ambient");
+        var sound = ambient.AddComponent<RandomSound>();
+        sound.clips = new List<AudioClip> { AudioClip.Create("Bubbles", 1, 1, 100, false) }; // 0.01 s, so a clip waits 1.01 s
+        sound.minPitch = sound.maxPitch = 1; sound.minVolume = 0; sound.maxDelay = 2;
+        ambient.SetActive(true);
+        var source = ambient.GetComponent<AudioSource>();
+        var gaps = new List<float>();
+        float last = 0, volume = -1;
+        for (int i = 0; i < 60 * 40; i++)
+        {
+            Host.Step(1f / 60f);
+            if (source.volume == volume) continue;
+            if (volume >= 0) gaps.Add(Time.time - last);
+            volume = source.volume; last = Time.time;
+        }
+        Assert.InRange(System.Linq.Enumerable.Max(gaps), 2.9f, 3.1f);
+    }
+
+    [Fact]
     public void H4_OnlyTheLodSuitedToTheCameraDistanceIsActive()
     {
         var cam = MainCamera(new Vector3(0, 0, 15));
