@@ -30,8 +30,6 @@ namespace DG.Tweening
         internal static readonly List<Tween> roots = new List<Tween>();
         private static DOTweenUpdater updater;
 
-        public static void Init() { EnsureUpdater(); }
-
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
             return Add(new TweenerCore<float>(() => getter(), v => setter(v), endValue, duration, (a, b, t) => a + (b - a) * t));
@@ -427,10 +425,7 @@ namespace DG.Tweening
     {
         public static void Kill(this Tween t, bool complete = false) { t.Kill(complete); }
         public static T Play<T>(this T t) where T : Tween { if (t.active && !t.nested && !t.completeFired) t.playing = true; return t; }
-        public static T Pause<T>(this T t) where T : Tween { if (t.active && !t.nested) t.playing = false; return t; }
-        public static bool IsActive(this Tween t) { return t.active; }
         public static bool IsPlaying(this Tween t) { return t.active && t.playing && !t.completeFired; }
-        public static void Complete(this Tween t) { if (t.active && !t.nested && t.LoopCount >= 0) { t.playing = true; t.Goto(t.FullDuration + 1f); } }
     }
 
     public static class ShortcutExtensions

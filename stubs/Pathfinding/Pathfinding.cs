@@ -24,22 +24,10 @@ namespace Pathfinding
     public class Path
     {
         public List<Vector3> vectorPath = new List<Vector3>();
-        public bool error { get; internal set; }
-        public string errorLog { get; internal set; } = "";
         public PathState CompleteState { get; internal set; }
         public Vector3 startPoint { get; internal set; }
         public Vector3 endPoint { get; internal set; }
         public OnPathDelegate callback;
-
-        public bool IsDone() { return CompleteState == PathState.Returned; }
-        public float GetTotalLength()
-        {
-            float length = 0f;
-            for (int i = 1; i < vectorPath.Count; i++) length += Vector3.Distance(vectorPath[i - 1], vectorPath[i]);
-            return length;
-        }
-        public void Claim(object owner) { }
-        public void Release(object owner) { }
     }
 
     public class ABPath : Path
@@ -55,8 +43,6 @@ namespace Pathfinding
     {
         public enum Exactness { SnapToNode, Original, Interpolate, ClosestOnNode, NodeConnection }
 
-        public bool addPoints;
-        public Exactness exactStartPoint = Exactness.ClosestOnNode;
         public Exactness exactEndPoint = Exactness.ClosestOnNode;
     }
 }
@@ -66,7 +52,6 @@ public class AstarPath : MonoBehaviour
     public static AstarPath active;
 
     public AstarData astarData = new AstarData();
-    public AstarData data { get { return astarData; } }
 
     private void Awake() { active = this; }
     private void OnDestroy() { if (active == this) active = null; }
@@ -80,11 +65,6 @@ public class Seeker : MonoBehaviour
 
     private Path path;
 
-    public Path GetCurrentPath() { return path; }
-    public bool IsDone() { return path == null || path.IsDone(); }
-    public void CancelCurrentPathRequest(bool pool = true) { }
-
-    public Path StartPath(Vector3 start, Vector3 end) { return StartPath(start, end, null); }
     public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback)
     {
         return StartPath(ABPath.Construct(start, end, null), callback);

@@ -11,7 +11,6 @@ namespace RAIN.Perception.Sensors
         private Transform mountPoint;
         private readonly List<RAINAspect> matches = new List<RAINAspect>();
 
-        public string SensorName { get; set; } = "";
         public float Range { get; set; } = 10f;
         public Transform MountPoint { get { return mountPoint != null ? mountPoint : transform; } set { mountPoint = value; } }
         public List<RAINAspect> Matches { get { return matches; } }
