@@ -26,23 +26,6 @@ namespace UnityEngine
             return clip;
         }
 
-        // Interleaved data; like Unity, reading or writing past the end wraps to the start.
-        public bool SetData(float[] values, int offsetSamples)
-        {
-            if (values == null || offsetSamples < 0 || offsetSamples >= samples) return false;
-            int start = offsetSamples * channels;
-            for (int i = 0; i < values.Length; i++) data[(start + i) % data.Length] = values[i];
-            return true;
-        }
-
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            if (values == null || offsetSamples < 0 || offsetSamples >= samples) return false;
-            int start = offsetSamples * channels;
-            for (int i = 0; i < values.Length; i++) values[i] = data[(start + i) % data.Length];
-            return true;
-        }
-
         internal float Sample(int frame, int channel) { return data[frame * channels + channel]; }
         internal void Write(int frame, float value) { for (int c = 0; c < channels; c++) data[frame * channels + c] = value; }
     }
@@ -55,18 +38,12 @@ namespace UnityEngine
         public bool loop;
         public bool mute;
         public float maxDistance = 500f;
-        public Audio.AudioMixerGroup outputAudioMixerGroup;
         public bool isPlaying { get; private set; }
         public AudioClip lastOneShot { get; private set; } // for the host: the clip of the latest PlayOneShot
         public float lastOneShotVolume { get; private set; }
 
         public float volume { get { return vol; } set { vol = Mathf.Clamp01(value); } }
         public float pitch { get { return pit; } set { pit = Mathf.Clamp(value, -3f, 3f); } }
-        public float time
-        {
-            get { return clip != null ? (float)(Position / clip.frequency) : 0f; }
-            set { if (clip != null) position = Math.Max(0.0, Math.Min((double)value * clip.frequency, clip.samples)); }
-        }
 
         // A playing microphone clip is heard live, at the recording's write position.
         private double Position { get { return isPlaying && clip != null && clip.recording != null ? clip.recording.writePos : position; } }
@@ -176,8 +153,6 @@ namespace UnityEngine
 
     public class AudioLowPassFilter : Behaviour
     {
-        public float cutoffFrequency = 5000f;
-        public float lowpassResonanceQ = 1f;
     }
 
     // Devices and their sound come from the host (Host.SetMicrophoneDevices, Host.FeedMicrophone). Fed samples
@@ -231,13 +206,6 @@ namespace UnityEngine
             recordings.Remove(rec);
         }
 
-        public static bool IsRecording(string deviceName) { return Find(deviceName) != null; }
-
-        public static int GetPosition(string deviceName) { Recording rec = Find(deviceName); return rec != null ? rec.writePos : 0; }
-
-        // Zero for both means any frequency is supported.
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
-
         internal static void Advance(float deltaTime)
         {
             foreach (Recording rec in recordings.ToArray())
@@ -274,8 +242,6 @@ namespace UnityEngine
         // Appends sound the microphone hears; recordings write it into their clip as frames pass.
         public static void FeedMicrophone(float[] samples) { if (samples != null) foreach (float s in samples) Microphone.heard.Enqueue(s); }
 
-        public static int MicrophoneQueued { get { return Microphone.heard.Count; } }
-
         static partial void AudioFrame(float deltaTime) { Microphone.Advance(deltaTime); }
         static partial void ResetAudio() { Microphone.ResetState(); }
     }
@@ -285,7 +251,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         internal readonly List<AudioMixerSnapshot> snapshotList = new List<AudioMixerSnapshot>();
         // The latest transition: the snapshots, their weights and the time to reach them.
         public AudioMixerSnapshot[] transitionSnapshots { get; private set; }
@@ -293,12 +258,6 @@ namespace UnityEngine.Audio
         public float transitionTime { get; private set; }
 
         public AudioMixer(string name = "AudioMixer") { this.name = name; }
-
-        public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
-        public bool GetFloat(string name, out float value) { return parameters.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return parameters.Remove(name); }
-
-        public AudioMixerSnapshot FindSnapshot(string name) { return snapshotList.Find(s => s.name == name); }
 
         public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
         {
@@ -318,16 +277,5 @@ namespace UnityEngine.Audio
             audioMixer = mixer;
             if (mixer != null) mixer.snapshotList.Add(this);
         }
-
-        public void TransitionTo(float timeToReach)
-        {
-            if (audioMixer != null) audioMixer.TransitionToSnapshots(new[] { this }, new[] { 1f }, timeToReach);
-        }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; private set; }
-        public AudioMixerGroup(AudioMixer mixer, string name) { this.name = name; audioMixer = mixer; }
     }
 }

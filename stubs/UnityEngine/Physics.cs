@@ -211,8 +211,6 @@ namespace UnityEngine
     {
         internal Collision(Collider other) { collider = other; }
         public Collider collider { get; private set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
     }
 
     public struct RaycastHit
@@ -221,7 +219,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public struct LayerMask
@@ -235,13 +232,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
 
         internal static void ResetNames()
         {

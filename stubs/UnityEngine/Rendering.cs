@@ -9,8 +9,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum WindZoneMode { Directional, Spherical }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
     public class Shader : Object
@@ -26,14 +24,10 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
-        public static void SetGlobalInt(string name, int value) { globals[name] = (float)value; }
         public static void SetGlobalVector(string name, Vector4 value) { globals[name] = value; }
-        public static void SetGlobalColor(string name, Color value) { globals[name] = (Vector4)value; }
         public static void SetGlobalTexture(string name, Texture value) { globals[name] = value; }
         public static float GetGlobalFloat(string name) { object v; return globals.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
-        public static int GetGlobalInt(string name) { return (int)GetGlobalFloat(name); }
         public static Vector4 GetGlobalVector(string name) { object v; return globals.TryGetValue(name, out v) && v is Vector4 ? (Vector4)v : Vector4.zero; }
-        public static Color GetGlobalColor(string name) { return GetGlobalVector(name); }
         public static Texture GetGlobalTexture(string name) { object v; return globals.TryGetValue(name, out v) ? v as Texture : null; }
     }
 
@@ -54,15 +48,11 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public bool HasProperty(string name) { return props.ContainsKey(name); }
         public void SetColor(string name, Color value) { props[name] = (Vector4)value; }
         public Color GetColor(string name) { return Get(name, Vector4.zero); }
         public void SetVector(string name, Vector4 value) { props[name] = value; }
-        public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
         public void SetFloat(string name, float value) { props[name] = value; }
         public float GetFloat(string name) { return Get(name, 0f); }
-        public void SetInt(string name, int value) { props[name] = (float)value; }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetTexture(string name, Texture value) { props[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
     }
@@ -86,7 +76,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; set; }
     }
 
     public class Renderer : Component
@@ -110,24 +99,9 @@ namespace UnityEngine
             }
             set { shared = value; instanced = true; }
         }
-        public Bounds bounds
-        {
-            get
-            {
-                var filter = GetComponent<MeshFilter>();
-                Mesh mesh = filter != null ? filter.sharedMesh : null;
-                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-                Bounds local = mesh.bounds, world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-                Vector3 e = local.extents;
-                for (int i = 0; i < 8; i++)
-                    world.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-                return world;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
 
     public sealed class Mesh : Object
     {
@@ -141,10 +115,8 @@ namespace UnityEngine
         private static T[] Copy<T>(T[] a) { return a == null ? new T[0] : (T[])a.Clone(); }
 
         public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); RecalculateBounds(); } }
-        public Vector3[] normals { get { return Copy(norms); } set { norms = Copy(value); } }
         public Vector4[] tangents { get { return Copy(tans); } set { tans = Copy(value); } }
         public Vector2[] uv { get { return Copy(uv0); } set { uv0 = Copy(value); } }
-        public Vector2[] uv2 { get { return Copy(uv1); } set { uv1 = Copy(value); } }
         public Color[] colors { get { return Copy(cols); } set { cols = Copy(value); } }
         public int[] triangles
         {
@@ -157,9 +129,6 @@ namespace UnityEngine
                 RecalculateBounds();
             }
         }
-        public int vertexCount { get { return verts.Length; } }
-        public int subMeshCount { get { return 1; } }
-        public Bounds bounds { get { return box; } set { box = value; } }
 
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
@@ -168,7 +137,6 @@ namespace UnityEngine
             uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color[0]; tris = new int[0];
             box = new Bounds();
         }
-        public void MarkDynamic() { }
         public void RecalculateBounds()
         {
             if (verts.Length == 0) { box = new Bounds(); return; }
@@ -196,27 +164,6 @@ namespace UnityEngine
         private Mesh shared;
         private bool instanced;
         public Mesh sharedMesh { get { return shared; } set { shared = value; instanced = false; } }
-        // Like Unity, reading `mesh` gives this filter its own copy (or a new mesh when there is none).
-        public Mesh mesh
-        {
-            get
-            {
-                if (!instanced)
-                {
-                    var copy = new Mesh { name = shared != null ? shared.name + " Instance" : "" };
-                    if (shared != null)
-                    {
-                        copy.vertices = shared.vertices; copy.normals = shared.normals; copy.tangents = shared.tangents;
-                        copy.uv = shared.uv; copy.uv2 = shared.uv2; copy.colors = shared.colors; copy.triangles = shared.triangles;
-                        copy.bounds = shared.bounds;
-                    }
-                    shared = copy;
-                    instanced = true;
-                }
-                return shared;
-            }
-            set { shared = value; instanced = true; }
-        }
     }
 
     public sealed class Camera : Behaviour
@@ -224,13 +171,9 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         private float aspectValue = -1f;
         public float aspect { get { return aspectValue > 0f ? aspectValue : 16f / 9f; } set { aspectValue = value; } }
-        public void ResetAspect() { aspectValue = -1f; }
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public RenderTexture targetTexture { get; set; }
@@ -263,28 +206,17 @@ namespace UnityEngine
             var local = new Vector3((position.x * 2f - 1f) * half.x, (position.y * 2f - 1f) * half.y, position.z);
             return transform.position + transform.rotation * local;
         }
-
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            Vector2 half = HalfExtents(local.z);
-            if (half.x == 0f || half.y == 0f) return new Vector3(0.5f, 0.5f, local.z);
-            return new Vector3(local.x / half.x * 0.5f + 0.5f, local.y / half.y * 0.5f + 0.5f, local.z);
-        }
     }
 
     public sealed class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
         public Texture cookie { get; set; }
     }
 
     public sealed class WindZone : Component
     {
-        public WindZoneMode mode { get; set; } = WindZoneMode.Directional;
-        public float radius { get; set; } = 20f;
         public float windMain { get; set; } = 1f;
         public float windTurbulence { get; set; } = 1f;
         public float windPulseMagnitude { get; set; } = 0.5f;
@@ -293,11 +225,7 @@ namespace UnityEngine
 
     public sealed class ReflectionProbe : Behaviour
     {
-        private int renders;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        public float intensity { get; set; } = 1f;
-        public int RenderProbe(RenderTexture targetTexture = null) { return ++renders; }
-        public bool IsFinishedRendering(int renderId) { return true; }
     }
 
     public static class RenderSettings
@@ -325,19 +253,14 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 
     public sealed class ParticleSystem : Component
     {
         public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-        public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
         public struct MinMaxCurve
         {
@@ -348,8 +271,6 @@ namespace UnityEngine
             public float curveMultiplier { get; set; }
             public AnimationCurve curve { get; set; }
             public MinMaxCurve(float constant) : this() { mode = ParticleSystemCurveMode.Constant; constantMax = constant; }
-            public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { mode = ParticleSystemCurveMode.Curve; curveMultiplier = multiplier; this.curve = curve; }
             public float Evaluate(float time) { return Evaluate(time, 0.5f); }
             public float Evaluate(float time, float lerpFactor)
             {
@@ -364,46 +285,22 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
-        public struct MinMaxGradient
-        {
-            public ParticleSystemGradientMode mode { get; set; }
-            public Color colorMin { get; set; }
-            public Color colorMax { get; set; }
-            public Color color { get { return colorMax; } set { colorMax = value; } }
-            public Gradient gradient { get; set; }
-            public MinMaxGradient(Color color) : this() { mode = ParticleSystemGradientMode.Color; colorMax = color; }
-            public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
-            public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; this.gradient = gradient; }
-            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
-            public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
-        }
-
         // Module structs hold the system and write through to it, as Unity's do.
         public struct MainModule
         {
             internal ParticleSystem ps;
-            public float duration { get { return ps.durationValue; } set { ps.durationValue = Mathf.Max(0.05f, value); } }
-            public bool loop { get { return ps.loopValue; } set { ps.loopValue = value; } }
-            public MinMaxCurve startLifetime { get { return ps.startLifetimeValue; } set { ps.startLifetimeValue = value; } }
-            public MinMaxCurve startSpeed { get { return ps.startSpeedValue; } set { ps.startSpeedValue = value; } }
             public MinMaxCurve startSize { get { return ps.startSizeValue; } set { ps.startSizeValue = value; } }
-            public MinMaxGradient startColor { get { return ps.startColorValue; } set { ps.startColorValue = value; } }
-            public float simulationSpeed { get { return ps.simulationSpeedValue; } set { ps.simulationSpeedValue = value; } }
-            public int maxParticles { get { return ps.maxParticlesValue; } set { ps.maxParticlesValue = Math.Max(0, value); } }
         }
 
         public struct EmissionModule
         {
             internal ParticleSystem ps;
-            public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return ps.rateValue; } set { ps.rateValue = value; } }
             public MinMaxCurve rate { get { return ps.rateValue; } set { ps.rateValue = value; } }
         }
 
         private float durationValue = 5f, simulationSpeedValue = 1f, playTime, emitDebt;
         private bool loopValue = true, emissionEnabled = true, playing, paused, emitting;
         private MinMaxCurve startLifetimeValue = 5f, startSpeedValue = 5f, startSizeValue = 1f, rateValue = 10f;
-        private MinMaxGradient startColorValue = Color.white;
         private int maxParticlesValue = 1000;
         private readonly List<float> lifetimes = new List<float>();
 
@@ -412,11 +309,7 @@ namespace UnityEngine
         public float startSpeed { get { return startSpeedValue.constant; } set { startSpeedValue = value; } }
 
         public bool isPlaying { get { return playing; } }
-        public bool isPaused { get { return paused; } }
-        public bool isStopped { get { return !playing && !paused; } }
-        public bool isEmitting { get { return playing && emitting; } }
         public int particleCount { get { return lifetimes.Count; } }
-        public float time { get { return playTime; } set { playTime = Mathf.Max(0f, value); } }
 
         private IEnumerable<ParticleSystem> Systems(bool withChildren)
         {
@@ -437,15 +330,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Systems(withChildren)) { ps.playing = false; ps.paused = false; ps.emitting = false; }
         }
-        public void Pause() { Pause(true); }
-        public void Pause(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren)) if (ps.playing) { ps.playing = false; ps.paused = true; }
-        }
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { foreach (ParticleSystem ps in Systems(withChildren)) ps.lifetimes.Clear(); }
-        public bool IsAlive() { return IsAlive(true); }
-        public bool IsAlive(bool withChildren) { return Systems(withChildren).Any(ps => ps.playing || ps.lifetimes.Count > 0); }
         public void Emit(int count)
         {
             float life = startLifetimeValue.Evaluate(durationValue > 0f ? playTime / durationValue : 0f);
@@ -482,18 +366,11 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public float speed { get; set; } = 1f;
-        public string currentState { get; private set; }
 
         private T Get<T>(string name) { object v; return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { return Get<bool>(name); }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
-        public int GetInteger(string name) { return Get<int>(name); }
-        public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters[name] = false; }
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { currentState = stateName; }
     }
 
     public sealed class AnimationClip : Object
@@ -509,7 +386,6 @@ namespace UnityEngine
 
         private readonly List<Binding> bindings = new List<Binding>();
         private float setLength = -1f;
-        public float frameRate { get; set; } = 60f;
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
         public IList<Binding> curves { get { return bindings.AsReadOnly(); } }
@@ -533,7 +409,6 @@ namespace UnityEngine
             bindings.RemoveAll(b => b.path == relativePath && b.type == type && b.propertyName == propertyName);
             if (curve != null) bindings.Add(new Binding { path = relativePath, type = type, propertyName = propertyName, curve = curve });
         }
-        public void ClearCurves() { bindings.Clear(); }
     }
 
     public sealed class AnimationState
@@ -543,7 +418,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public float time { get; set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
-        public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
         public bool enabled { get; set; }
         public float weight { get; set; }
         public WrapMode wrapMode { get; set; }
@@ -560,8 +434,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] { get { return states.FirstOrDefault(s => s.name == name); } }
         public IEnumerator GetEnumerator() { return states.ToList().GetEnumerator(); }
-        public int GetClipCount() { return states.Count; }
-        public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s != null ? s.clip : null; }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -579,9 +451,6 @@ namespace UnityEngine
             return s;
         }
 
-        public bool isPlaying { get { return states.Any(s => s.enabled); } }
-        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
-
         // Playing keeps the state's time; Stop rewinds it, as in Unity.
         public bool Play() { return Play(PlayMode.StopSameLayer); }
         public bool Play(PlayMode mode) { return clip != null && Play(StateOf(clip).name, mode); }
@@ -596,8 +465,6 @@ namespace UnityEngine
         }
         public void Stop() { started = true; foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { started = true; AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
-        public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 
         internal override void EngineUpdate(float deltaTime)
         {

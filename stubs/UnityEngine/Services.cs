@@ -16,7 +16,6 @@ namespace UnityEngine
         public float progress { get; internal set; }
         public bool isDone { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public static class PlayerPrefs
@@ -49,7 +48,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0)
         {
             string s; int v;
@@ -60,9 +58,7 @@ namespace UnityEngine
             string s; float v;
             return Values.TryGetValue(key, out s) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : defaultValue;
         }
-        public static string GetString(string key, string defaultValue = "") { string s; return Values.TryGetValue(key, out s) ? s : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
@@ -98,7 +94,6 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
-        public bool IsValid() { return buildIndex >= 0; }
     }
 
     public static class SceneUtility
@@ -125,14 +120,12 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static string NameOf(int index) { return index >= 0 && index < buildList.Count ? buildList[index].Key : ""; }
-        private static int IndexOf(string sceneName) { return buildList.FindIndex(s => s.Key == sceneName || s.Key.EndsWith("/" + sceneName)); }
 
         // Called during a frame, the load happens at the end of that frame, as in Unity.
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (Engine.inFrame) pendingLoad = sceneBuildIndex; else Load(sceneBuildIndex);
         }
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(IndexOf(sceneName), mode); }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -140,7 +133,6 @@ namespace UnityEngine.SceneManagement
             loading.Add(op);
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(IndexOf(sceneName), mode); }
 
         internal static void AdvanceAsync()
         {
@@ -188,8 +180,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
     }
 
@@ -198,8 +188,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg0); }
     }
 }
@@ -236,7 +224,5 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new Exception("Assertion failed: " + message); }
-        public static void IsNotNull(object value, string message = null) { if (value == null || (value is Object && !(Object)value)) throw new Exception("Assertion failed: " + message); }
     }
 }

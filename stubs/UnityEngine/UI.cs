@@ -7,45 +7,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-
-        // Width and height: the anchors' share of the parent's size plus sizeDelta.
-        internal Vector2 Size()
-        {
-            var p = parent as RectTransform;
-            if (p == null) return sizeDelta;
-            return Vector2.Scale(p.Size(), anchorMax - anchorMin) + sizeDelta;
-        }
-
-        // The anchor reference point, relative to the parent's pivot.
-        private Vector2 AnchorReference()
-        {
-            var p = parent as RectTransform;
-            if (p == null) return Vector2.zero;
-            Vector2 a = new Vector2(Mathf.LerpUnclamped(anchorMin.x, anchorMax.x, pivot.x), Mathf.LerpUnclamped(anchorMin.y, anchorMax.y, pivot.y));
-            return Vector2.Scale(p.Size(), a - p.pivot);
-        }
-
-        // The pivot's position relative to the anchor reference point.
-        public Vector2 anchoredPosition
-        {
-            get { return (Vector2)localPosition - AnchorReference(); }
-            set { Vector2 r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
-        }
     }
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -79,26 +46,17 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
     }
 
     public class BaseEventData
     {
         private readonly EventSystem system;
         public BaseEventData(EventSystem eventSystem) { system = eventSystem; }
-        public EventSystem currentInputModule { get { return system; } }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-        public void Reset() { used = false; }
     }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public int clickCount { get; set; }
     }
 
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
@@ -134,42 +92,28 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
-        private static Material defaultMaterial;
-        private Material mat;
-        public static Material defaultGraphicMaterial { get { return defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" }); } }
-
         public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get { return mat != null ? mat : defaultGraphicMaterial; } set { mat = value; } }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         private float fill = 1f;
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public bool preserveAspect { get; set; }
     }
 
     public class Text : MaskableGraphic
     {
         private string value = "";
         public virtual string text { get { return value; } set { this.value = value ?? ""; } }
-        public int fontSize { get; set; } = 14;
     }
 
     public class Selectable : UIBehaviour
@@ -217,15 +161,7 @@ namespace UnityEngine.UI
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        public float minValue { get { return min; } set { min = value; Set(current); } }
-        public float maxValue { get { return max; } set { max = value; Set(current); } }
-        public bool wholeNumbers { get { return whole; } set { whole = value; Set(current); } }
         public float value { get { return current; } set { Set(value); } }
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(min, max) ? 0f : Mathf.InverseLerp(min, max, current); }
-            set { this.value = Mathf.Lerp(min, max, value); }
-        }
 
         // Clamps (and rounds for whole numbers); raises onValueChanged only when the value changes.
         protected virtual void Set(float input, bool sendCallback = true)
@@ -241,15 +177,11 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         private string value = "";
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public OnChangeEvent onValueChange { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public int characterLimit { get; set; }
 
         // Setting a different text raises onValueChanged, as in Unity.
@@ -265,8 +197,5 @@ namespace UnityEngine.UI
                 m_OnValueChanged.Invoke(v);
             }
         }
-
-        // The end of an edit (the user leaving the field): raises onEndEdit with the text.
-        public void DeactivateInputField() { m_OnEndEdit.Invoke(value); }
     }
 }
