@@ -45,49 +45,6 @@ namespace UnityEngine
             }
         }
 
-        public int length { get { return m_Keys.Count; } }
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        int InsertSorted(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time) i++;
-            m_Keys.Insert(i, key);
-            return i;
-        }
-
-        int IndexOfTime(float time)
-        {
-            for (int i = 0; i < m_Keys.Count; i++) if (m_Keys[i].time == time) return i;
-            return -1;
-        }
-
-        // Returns the new key's index, or -1 when a key already exists at that time.
-        public int AddKey(Keyframe key)
-        {
-            if (IndexOfTime(key.time) >= 0) return -1;
-            return InsertSorted(key);
-        }
-
-        // Keys added by time and value get smooth tangents.
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i >= 0) SmoothTangents(i, 0f);
-            return i;
-        }
-
-        // Replaces the key at index; if another key sits at key.time, the old key's time is kept.
-        public int MoveKey(int index, Keyframe key)
-        {
-            Keyframe old = m_Keys[index];
-            m_Keys.RemoveAt(index);
-            if (IndexOfTime(key.time) >= 0) key.time = old.time;
-            return InsertSorted(key);
-        }
-
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
-
         // Cubic Hermite between the surrounding keys; clamps to the first/last value outside the keys.
         public float Evaluate(float time)
         {
@@ -145,12 +102,6 @@ namespace UnityEngine
             float t = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
     }
 
     public struct GradientColorKey
@@ -173,34 +124,6 @@ namespace UnityEngine
     {
         GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set
-            {
-                var list = new List<GradientColorKey>(value ?? new GradientColorKey[0]);
-                StableSort(list, k => k.time);
-                m_ColorKeys = list.ToArray();
-            }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set
-            {
-                var list = new List<GradientAlphaKey>(value ?? new GradientAlphaKey[0]);
-                StableSort(list, k => k.time);
-                m_AlphaKeys = list.ToArray();
-            }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
 
         public Color Evaluate(float time)
         {
@@ -233,17 +156,6 @@ namespace UnityEngine
             float dt = timeOf(i + 1) - timeOf(i);
             s = dt > 0f ? (t - timeOf(i)) / dt : 1f;
             return i;
-        }
-
-        static void StableSort<T>(List<T> list, Func<T, float> key)
-        {
-            for (int i = 1; i < list.Count; i++)
-            {
-                T item = list[i];
-                int j = i - 1;
-                while (j >= 0 && key(list[j]) > key(item)) { list[j + 1] = list[j]; j--; }
-                list[j + 1] = item;
-            }
         }
     }
 }

@@ -165,10 +165,6 @@ namespace UnityEngine
         {
             invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => i.owner == (object)owner && i.method == method);
-        }
 
         private static IEnumerable<MonoBehaviour> Live()
         {
@@ -427,14 +423,12 @@ namespace UnityEngine
         public static bool GetButtonUp(string buttonName) { return up.Contains("b:" + buttonName); }
         public static bool GetKey(KeyCode key) { return previous.Contains("k:" + key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains("k:" + key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains("k:" + key); }
         public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
     }
 
     public static class Application
     {
         public static bool isPlaying { get; internal set; }
-        public static bool isEditor { get { return false; } }
         public static string persistentDataPath
         {
             get { return System.IO.Path.Combine(AppContext.BaseDirectory, "persistent"); }
@@ -445,12 +439,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
     }
 }
