@@ -63,15 +63,12 @@ public class Seeker : MonoBehaviour
     public StartEndModifier startEndModifier = new StartEndModifier();
     public OnPathDelegate pathCallback;
 
-    private Path path;
-
     public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback)
     {
         return StartPath(ABPath.Construct(start, end, null), callback);
     }
     public Path StartPath(Path p, OnPathDelegate callback = null)
     {
-        path = p;
         p.CompleteState = PathState.Processing;
         p.vectorPath.Clear();
         p.vectorPath.Add(p.startPoint);

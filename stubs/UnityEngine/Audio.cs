@@ -52,7 +52,7 @@ namespace UnityEngine
         {
             if (clip == null) return;
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
-            if (isPlaying) position = 0; // a stopped source starts at time (0 unless set)
+            if (isPlaying) position = 0; // a playing source starts again at 0
             isPlaying = true;
             if (clip.recording != null) position = clip.recording.writePos;
         }

@@ -105,16 +105,15 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        private Vector3[] verts = new Vector3[0], norms = new Vector3[0];
-        private Vector2[] uv0 = new Vector2[0], uv1 = new Vector2[0];
+        private Vector3[] verts = new Vector3[0];
+        private Vector2[] uv0 = new Vector2[0];
         private Vector4[] tans = new Vector4[0];
         private Color[] cols = new Color[0];
         private int[] tris = new int[0];
-        private Bounds box;
 
         private static T[] Copy<T>(T[] a) { return a == null ? new T[0] : (T[])a.Clone(); }
 
-        public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); RecalculateBounds(); } }
+        public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); } }
         public Vector4[] tangents { get { return Copy(tans); } set { tans = Copy(value); } }
         public Vector2[] uv { get { return Copy(uv0); } set { uv0 = Copy(value); } }
         public Color[] colors { get { return Copy(cols); } set { cols = Copy(value); } }
@@ -126,44 +125,22 @@ namespace UnityEngine
                 if (value != null && value.Any(i => i < 0 || i >= verts.Length))
                 { Debug.LogError("Mesh.triangles is out of bounds of the vertices"); return; }
                 tris = Copy(value);
-                RecalculateBounds();
             }
         }
 
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {
-            verts = new Vector3[0]; norms = new Vector3[0]; tans = new Vector4[0];
-            uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color[0]; tris = new int[0];
-            box = new Bounds();
+            verts = new Vector3[0]; tans = new Vector4[0];
+            uv0 = new Vector2[0]; cols = new Color[0]; tris = new int[0];
         }
-        public void RecalculateBounds()
-        {
-            if (verts.Length == 0) { box = new Bounds(); return; }
-            Vector3 min = verts[0], max = verts[0];
-            foreach (Vector3 v in verts) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-            box = new Bounds((min + max) * 0.5f, max - min);
-        }
-        // Area-weighted vertex normals from the triangles.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-                Vector3 face = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
-        }
+        // Rendering is state only and nothing reads normals: none are kept.
+        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component
     {
-        private Mesh shared;
-        private bool instanced;
-        public Mesh sharedMesh { get { return shared; } set { shared = value; instanced = false; } }
+        public Mesh sharedMesh { get; set; }
     }
 
     public sealed class Camera : Behaviour
