@@ -126,6 +126,18 @@ public class BreathTests : EngineTest, IDisposable
         Host.Run(2.1f); // the screen fades in from black
     }
 
+    // A calibration run: the calibrator watches the breather while the microphone hears, then stops.
+    private void Calibrate(float seconds, Action hear)
+    {
+        Breather();
+        var calibrator = Off("Calibrator").AddComponent<BreathDynamicCalibrator>();
+        calibrator.detector = detector;
+        Wake();
+        hear();
+        Host.Run(seconds);
+        calibrator.enabled = false;
+    }
+
     private float FadeAlpha { get { return fade.GetComponent<Renderer>().material.color.a; } }
 
     [Fact]
@@ -158,14 +170,8 @@ public class BreathTests : EngineTest, IDisposable
     [Fact]
     public void C2_CalibrationSavesThresholdsTheDetectorTakes()
     {
-        Breather();
-        var calibrator = Off("Calibrator").AddComponent<BreathDynamicCalibrator>();
-        calibrator.detector = detector;
-        Wake();
         // Breaths first, each followed by the quiet room (hiss under a hum: noisiness 0.13 to 0.33).
-        for (int i = 0; i < 4; i++) { Breathe(1.5f, i); Hear(1f, 0.0003f, 10 + i, 0.002f); }
-        Host.Run(10f);
-        calibrator.enabled = false;
+        Calibrate(10f, () => { for (int i = 0; i < 4; i++) { Breathe(1.5f, i); Hear(1f, 0.0003f, 10 + i, 0.002f); } });
 
         var saved = SavedCalibrations.breathData;
         Assert.True(PlayerPrefs.HasKey("Breath.breathThresold"));
@@ -177,20 +183,6 @@ public class BreathTests : EngineTest, IDisposable
         Assert.Equal(saved.breathThresold, (float)sent["volume"]);
         var later = Add<BreathDetector>("LaterBreather");
         Assert.Equal(saved.resetThresold, later.resetThresold);
-    }
-
-    [Fact]
-    public void CalibrationOfAMutedMicrophoneSavesNothingAndLetsTheDetectorGo()
-    {
-        Breather();
-        var calibrator = Off("Calibrator").AddComponent<BreathDynamicCalibrator>();
-        calibrator.detector = detector;
-        Wake();
-        Silence(10f);
-        Host.Run(10f);
-        calibrator.enabled = false;
-        Assert.False(PlayerPrefs.HasKey("Breath.breathThresold"));
-        Assert.Null(detector.OnAnyBreath);
     }
 
     [Fact]
@@ -301,16 +293,18 @@ public class BreathTests : EngineTest, IDisposable
     [Fact]
     public void TooFewCalibrationSamplesSaveNothing()
     {
-        Breather();
-        var calibrator = Off("Calibrator").AddComponent<BreathDynamicCalibrator>();
-        calibrator.detector = detector;
-        Wake();
-        Breathe(5f);
-        Host.Run(5f);
-        calibrator.enabled = false;
+        Calibrate(5f, () => Breathe(5f));
         Assert.False(PlayerPrefs.HasKey("Breath.breathThresold"));
         Assert.Empty(Analytics.Events);
         Assert.Equal(0.9f, detector.breathThresold);
+    }
+
+    [Fact]
+    public void CalibrationOfAMutedMicrophoneSavesNothingAndLetsTheDetectorGo()
+    {
+        Calibrate(10f, () => Silence(10f));
+        Assert.False(PlayerPrefs.HasKey("Breath.breathThresold"));
+        Assert.Null(detector.OnAnyBreath);
     }
 
     [Fact]
