@@ -60,6 +60,7 @@ public class LiftingBag : MonoBehaviour {
 	void RestartBag()
 	{
 		transform.parent = originalParent;
+		transform.position = originalPosition;
 		if (savedTank != null)
 			AttachOxygenTank (savedTank, false);
 		

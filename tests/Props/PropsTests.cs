@@ -420,6 +420,10 @@ public class PropsTests : EngineTest
         Breathe(2f);
         Assert.True(joint == null && bag.Air == 1f && tank.OxygenLevel <= 95f);
         Assert.True(tank.bubbles == bubbles && tank.OxygenIncomeFactor == 0.01f);
+
+        bag.transform.position = V(1, 9, 5);
+        manager.BroadcastRestart();
+        Assert.True(bag.transform.parent == bag.missileTransform && bag.transform.position == V(0, 0, 5));
     }
 
     [Fact]
