@@ -104,7 +104,7 @@ public class NavVolume : MonoBehaviour
 					int key = i + j * xN + k * xN * yN;
 
 					//get the position
-					Vector3 position = new Vector3 (
+					Vector3 position = transform.position + new Vector3 (
 						i * Scale + Scale / 2.0f, 
 						j * Scale + Scale / 2.0f,
 						k * Scale + Scale / 2.0f

@@ -31,6 +31,9 @@ public class NavAndVRTests : EnvironmentTest
         Assert.True(volume[0, 1, 0].ocluded && volume[1, 0, 1].ocluded);
         Assert.False(volume[1, 1, 0].ocluded || volume[2, 1, 1].ocluded);
         Assert.Equal(new Vector3(5, 3, 3), volume[2, 1, 1].position);
+        volume.transform.position = new Vector3(10, 0, 0); volume.oppositeCorner.position = new Vector3(16, 4, 4);
+        volume.InitializeCells();
+        Assert.True(volume[0, 0, 0].ocluded && !volume[0, 1, 0].ocluded && volume[2, 1, 1].position == new Vector3(15, 3, 3));
 
         Solid(100, -0.5f, 0, new Vector3(20, 1, 20));
         Solid(98.4f, 1, 0, new Vector3(1, 4, 20));
