@@ -128,7 +128,7 @@ public class AutoremovableNode : MonoBehaviour
 		RaycastHit hit;
 		float minimumDistance = navVolume.Scale*centerFactor;
 
-		for (int i = 0; i < 7; i++) {
+		for (int i = 0; i < 8; i++) {
 			if (Physics.Raycast (transform.position, direction, out hit, navVolume.Scale*centerFactor, ~navVolume.ignoreLayers)) {
 				if (hit.distance < minimumDistance) {
 					minimumDistance = hit.distance;
