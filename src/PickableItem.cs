@@ -17,6 +17,7 @@ public class PickableItem : MonoBehaviour
 			if (pickableObject != null)
 			{
 				// Item flies to half a unit above the player in 0.3 seconds before being picked.
+				GetComponent<Collider>().enabled = false;
 				DOTween.To(() => pickableObject.transform.position,
 						   (Vector3 x) => pickableObject.transform.position = x,
 						   other.transform.position + other.transform.up * 0.5f,
@@ -38,6 +39,7 @@ public class PickableItem : MonoBehaviour
 	void Restart()
 	{
 		gameObject.SetActive(!startsDisabled);
+		GetComponent<Collider>().enabled = true;
 	}
 
 	void PickItem(GameObject picker)

@@ -145,6 +145,12 @@ public class PropsTests : EngineTest
         Assert.True(told == "shell" && !picker.HasItemNamed("shell"));
         manager.BroadcastRestart();
         Assert.False(picker.HasItemNamed("key"));
+
+        var pearl = Pickable("shell", V(0, 0, 20), true);
+        int picks = 0;
+        picker.OnItemPicked += n => picks++;
+        Touch(pearl); Leave(0.05f); Touch(pearl); Host.Run(0.3f);
+        Assert.True(picks == 1 && !pearl.gameObject.activeSelf);
     }
 
     [Fact]
