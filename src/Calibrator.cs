@@ -87,8 +87,8 @@ public class Calibrator : MonoBehaviour {
 	void ComputeStepThresolds()
 	{
 		// Lists exist only after StartCalibration ran with a pedometer, so stopping without one
-		// does nothing here.
-		if (detectedSteps[0] == null) {
+		// does nothing here; nor does stopping before the stealth and run phases hold a step.
+		if (detectedSteps[0] == null || detectedSteps[1].Count == 0 || detectedSteps[2].Count == 0) {
 			return;
 		}
 
@@ -98,8 +98,7 @@ public class Calibrator : MonoBehaviour {
 		detectedSteps[1].GetRange(1, detectedSteps[1].Count - 1).ForEach(
 			delegate(PeakInformation pi) {
 				// Dividing inside the loop by Count - 1 gives the mean of the skipped range; with
-				// 10 steps each of the 9 remaining adds strength/9. A list holding fewer than one
-				// entry makes GetRange fail.
+				// 10 steps each of the 9 remaining adds strength/9.
 				averageStrenghtStealth += pi.strenght / (detectedSteps[1].Count - 1);
 			});
 		detectedSteps[1].GetRange(1, detectedSteps[1].Count - 1).ForEach(

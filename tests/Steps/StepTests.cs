@@ -107,6 +107,10 @@ public class StepTests : EngineTest, IDisposable
         Walk(11);
         Assert.Equal("Normal Normal Stealth Stealth Stealth Run Run Run None None",
             string.Join(" ", seen).Replace("CalibrationStateStep", "").Replace("CalibrationState", ""));
+        phases.StartCalibration();
+        Walk(3);
+        phases.StopCalibration(); // during the normal phase
+        Assert.Equal(Calibrator.CalibrationState.CalibrationStateNone, phases.currentCalibrationStep);
     }
 
     [Fact]
