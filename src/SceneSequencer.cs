@@ -39,6 +39,7 @@ public class SceneSequencer : MonoBehaviour
         }
         else if (Instance != this)
         {
+            SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
             DestroyImmediate(gameObject);
         }
     }

@@ -54,6 +54,7 @@ public class MenuAndScreenTests : EngineTest
             quad.AddComponent<MeshRenderer>();
             fade = quad.AddComponent<ScreenFade>();
             Add<EyesFade>("Eyes").screenFades = new[] { fade };
+            Add<SceneSequencer>("SequencerCopy"); // destroys itself
         };
         RegisterBuildList(firstStage: stage, dive: stage, loading: () => loads++);
         MakeManagers();
