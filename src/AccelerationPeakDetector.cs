@@ -116,7 +116,7 @@ public class AccelerationPeakDetector
         // Duration runs from dip to dip; hollowFactor is the deeper dip over the peak, e.g. dips
         // -0.6 and -1 with peak 2 give -0.5.
         PeakInformation peak = new PeakInformation(list[peakIndex].Value,
-                                            LenghtInSeconds(list.GetRange(leftHollowIndex, maxIndex - leftHollowIndex)),
+                                            LenghtInSeconds(list.GetRange(leftHollowIndex, maxIndex - leftHollowIndex + 1)),
                                             Mathf.Min(list[minIndex].Value, list[maxIndex].Value) / list[peakIndex].Value);
 
         // The right dip becomes the window start, so it can serve as the next left dip and this
