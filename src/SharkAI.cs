@@ -82,6 +82,8 @@ public class SharkAI : CustomPathAI{
         aspects = new Dictionary<AspectInterest, float>();
         UpdateMostInterestingAspect();
         Alert = AlertMode.Wandering;
+        // The mode starts as Wandering, so the setter above changes nothing.
+        UpdateSpeed(Alert);
         DecideNextPosition();
     }
 
