@@ -38,12 +38,13 @@ public class StepsMaterialSound : MonoBehaviour
         {
             sm.Exited();
 
-            // Falls back to the default only when no material is active, so overlapping zones keep
-            // the one still entered.
-            if (stepMaterials.TrueForAll(sm2 => !sm2.isActive))
+            // Once this material is left, falls back to one still entered, or to the default when
+            // no material is active.
+            var entered = stepMaterials.Find(sm2 => sm2.isActive) ?? defaultStepMaterial;
+            if (!sm.isActive)
             {
-                playerController.Acceleration = defaultStepMaterial.acceleration;
-                stepNoiseGenerator.stepMaterial = defaultStepMaterial;
+                playerController.Acceleration = entered.acceleration;
+                stepNoiseGenerator.stepMaterial = entered;
             }
         }
     }
