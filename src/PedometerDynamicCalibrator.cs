@@ -26,6 +26,9 @@ public class PedometerDynamicCalibrator : MonoBehaviour
         if (detector != null && detector.calibrating)
         {
             StepThresoldCalculator.Instance.CalculateThresolds();
+        }
+        if (detector != null)
+        {
             detector.OnStep -= OnStepDetected;
         }
     }

@@ -279,6 +279,10 @@ public class StepTests : EngineTest, IDisposable
     {
         BuildDiver();
         var rig = BuildCalibration();
+        rig.detector.calibrating = false; // switched off and on again, it still counts each step once
+        rig.enabled = false;
+        rig.enabled = true;
+        rig.detector.calibrating = true;
         Walk(21);
         rig.enabled = false;
         Assert.False(PlayerPrefs.HasKey("Pedometer.peakMin"));
