@@ -60,6 +60,7 @@ public class AutomaticBreath : MonoBehaviour {
     private void EnableAutomaticBreather (bool automatic)
     {
         if (automatic && breather != null) {
+            StopAllCoroutines ();
             StartCoroutine (UpdateBreath ());
         } else {
             StopAllCoroutines ();
@@ -72,6 +73,7 @@ public class AutomaticBreath : MonoBehaviour {
     void OnEnable ()
     {
         OnAutomaticChanged += EnableAutomaticBreather;            
+        EnableAutomaticBreather (automatic);
         if (pedometer != null) {
             pedometer.OnStep += DoExercise;
         }

@@ -209,6 +209,12 @@ public class BreathTests : EngineTest, IDisposable
         Host.Run(20f);
         Assert.True(Exhales(hideStart) < resting, "hidden: " + Exhales(hideStart));
 
+        automatic.gameObject.SetActive(false);
+        automatic.gameObject.SetActive(true);
+        float backStart = Time.time;
+        Host.Run(20f);
+        Assert.True(Exhales(backStart) > 0 && !detector.enabled);
+
         Press("Fire2");
         Assert.True(detector.enabled);
     }
