@@ -59,7 +59,7 @@ public class LevelsMap : ItemSelector {
 	public override void OnItemSelected(GameObject item)
 	{
 		if (item != null && item.GetComponent<LevelSelectorItem> () != null) {
-			UpdatePositioner(item, false);
+			UpdatePositioner(item);
 		}
 	}
 

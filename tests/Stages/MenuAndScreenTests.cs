@@ -207,7 +207,7 @@ public class MenuAndScreenTests : EngineTest
         Assert.Equal(new[] { stickers[2], null, null }, items.Select(i => i.GetComponent<LevelSelectorItem>().scoreImage.sprite));
 
         items[1].GetComponent<EventTrigger>().OnPointerEnter(new PointerEventData(null));
-        Host.Run(0.1f);
+        Host.Run(1.9f); // positionerActivationTime 2 s
         Assert.True(map.positionerImage.fillAmount < 1f && SceneSequencer.Instance.manualNextStage == Dive);
         Host.Run(0.2f);
         Assert.Equal(Dive + 1, SceneSequencer.Instance.manualNextStage);
