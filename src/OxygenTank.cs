@@ -64,9 +64,12 @@ public class OxygenTank : MonoBehaviour
 		// Power uses the level before this breath drains it.
 		float power = steamPower.Evaluate(1 - NormalizedOxygenLevel);
 
-		EmitBubbles (amount);
+		// The first update at Start drains nothing and blows no bubbles.
+		if (amount > 0.0f) {
+			EmitBubbles (amount);
 
-		EmitSound (amount, power);
+			EmitSound (amount, power);
+		}
 
 		// Drain is amount times OxygenIncomeFactor; the lifting bag swaps that factor while it is
 		// attached.

@@ -225,6 +225,7 @@ public class BreathTests : EngineTest, IDisposable
         BuildDive();
         tank.OxygenIncomeFactor = 5f;
         Assert.Equal(120f, needle.transform.localEulerAngles.y, 3);
+        Assert.False(bubbles.isPlaying); // no breath yet
         Breathe(1f);
         Host.Run(1.1f);
 
