@@ -12,7 +12,8 @@ public class ParticleFieldLODGroup : MonoBehaviour
     public bool forceUpdate;
 
     private Transform mainCameraT;
-    private int activeLOD = -1;
+    // -2 until a LOD is chosen, since -1 (none suited) is a result the setter must apply.
+    private int activeLOD = -2;
 
     private int ActiveLOD
     {
@@ -38,6 +39,7 @@ public class ParticleFieldLODGroup : MonoBehaviour
     private void Update()
     {
         if (Application.isPlaying) UpdateLOD();
+        else UpdateLODProperties();
     }
 
     private void UpdateLOD()
@@ -62,7 +64,7 @@ public class ParticleFieldLODGroup : MonoBehaviour
             {
                 CopyParticleFieldProperties(lodLevels[0].particleField, lodLevels[i].particleField);
             }
-            activeLOD = -1;
+            activeLOD = -2;
         }
     }
 
