@@ -38,6 +38,8 @@ public class ScreenFade : MonoBehaviour
 
     void AbortSeq()
     {
+        // The fade of the aborted sequence stops too, so two fades never run at once.
+        StopAllCoroutines();
         if (seq != null)
         {
             seq.Kill();

@@ -44,6 +44,7 @@ public class MenuAndScreenTests : EngineTest
     public void A3_HoldingBackFadesEyesThenLoadsFirstStageAndEscapeQuits()
     {
         ScreenFade fade = null;
+        EyesFade eyes = null;
         int loads = 0;
         Action stage = () =>
         {
@@ -53,7 +54,7 @@ public class MenuAndScreenTests : EngineTest
             var quad = Make("Fade", default(Vector3), cam.transform);
             quad.AddComponent<MeshRenderer>();
             fade = quad.AddComponent<ScreenFade>();
-            Add<EyesFade>("Eyes").screenFades = new[] { fade };
+            (eyes = Add<EyesFade>("Eyes")).screenFades = new[] { fade };
             Add<SceneSequencer>("SequencerCopy"); // destroys itself
         };
         RegisterBuildList(firstStage: stage, dive: stage, loading: () => loads++);
@@ -70,6 +71,12 @@ public class MenuAndScreenTests : EngineTest
         HoldBack(false, 0.1f);
         HoldBack(true, 1f);
         Assert.True(Active == FirstStage && loads == 1);
+        eyes.CloseEyes();
+        Host.Run(0.5f);
+        eyes.OpenEyes();
+        Host.Run(0.6f);
+        fade.FadeAtProgress(1f); // ignored while the eyes open
+        Assert.True(alpha() < 0.5f);
         Host.SetKey(KeyCode.Escape, true);
         Host.Step();
         Assert.True(Host.QuitRequested);
