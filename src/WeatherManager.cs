@@ -116,6 +116,7 @@ public class WeatherManager : MonoBehaviour
         //Fog
         actualFogColor = Color.Lerp(darkFog, clearFog, weather);
         RenderSettings.fogColor = actualFogColor;
+        RenderSettings.fogDensity = MaxFog * weatherInverted;
         Shader.SetGlobalFloat("_FogDistance", RenderSettings.fogDensity);
 
         //Background color for items with alpha(only visible in editor)
