@@ -23,7 +23,7 @@ public class WindEffectPedometer : WindEffect
             //Is swimming against the current
             float swimDirectionFactor = Vector3.Dot(wind.normalized, this.transform.forward.normalized) * .5f + .5f;
 
-            float windStrength = wind.sqrMagnitude * WindDynamicFactor * windFactor;
+            float windStrength = wind.sqrMagnitude * WindDynamicFactor;
 
             // Against strong wind the factor falls toward 0.5, with it toward 1.5; windStrength
             // above 1 is clamped by Lerp.
