@@ -15,13 +15,15 @@ public class MaskableColorLerper : ColorChanger
 	}
 	public void EnableAnimated(bool enable, bool animated)
 	{
+		// A fade still running is killed, so its completion cannot undo this call.
+		DOTween.Kill(this);
 		if(animated)
 		{
 			// On enable the graphic is turned on before fading in; on disable it is turned off
 			// only after the half-duration fade.
 			if(enable)
 				graphic.enabled = enable;
-			DOTween.To(()=> graphic.color, x=> graphic.color = x, enable ? enabledColor : disabledColor, duration * 0.5f).OnComplete(()=>
+			DOTween.To(()=> graphic.color, x=> graphic.color = x, enable ? enabledColor : disabledColor, duration * 0.5f).SetId(this).OnComplete(()=>
 			{
 				if(!enable)
 					graphic.enabled = false;
