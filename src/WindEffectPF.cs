@@ -15,8 +15,7 @@ public class WindEffectPF : WindEffect
     void Awake()
     {
         windField = GetComponent<PAParticleField>();
-        // Awake runs before OnEnable, but disabling here does not stop OnEnable from using a null
-        // windField.
+        // Without a field the component is disabled; OnEnable skips the field if it is enabled again.
         if (windField == null) this.enabled = false;
     }
 
@@ -41,6 +40,6 @@ public class WindEffectPF : WindEffect
 
     void OnEnable()
     {
-        windField.force = savedWind;
+        if (windField != null) windField.force = savedWind;
     }
 }
