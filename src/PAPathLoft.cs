@@ -139,7 +139,8 @@ public class PAPathLoft : MonoBehaviour
             meshFilter = gameObject.AddComponent<MeshFilter>();
         }
         
-        if (resultMesh==null) {
+        // Only this loft's own mesh is taken over; an asset mesh or a duplicate's mesh is left alone.
+        if (resultMesh==null && meshFilter.sharedMesh!=null && meshFilter.sharedMesh.name==gameObject.name + "_Loft") {
             resultMesh = meshFilter.sharedMesh;
         }
         

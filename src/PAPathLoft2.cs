@@ -118,7 +118,8 @@ public class PAPathLoft2 : MonoBehaviour {
             meshFilter = gameObject.AddComponent<MeshFilter>();
         }
         
-        if (loftMesh==null) {
+        // Only this loft's own mesh is taken over; an asset mesh or a duplicate's mesh is left alone.
+        if (loftMesh==null && meshFilter.sharedMesh!=null && meshFilter.sharedMesh.name==gameObject.name + "_Loft") {
             loftMesh = meshFilter.sharedMesh;
         }
         

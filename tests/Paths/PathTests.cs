@@ -224,6 +224,22 @@ public class PathTests : EngineTest
     }
 
     [Fact]
+    public void G6_LoftsLeaveAMeshTheyDidNotBuildAlone()
+    {
+        var path = Bezier(false, Line);
+        var shape = Waypoints(V(-1, 0, 0), V(0, 1, 0), V(1, 0, 0));
+        var rock = new Mesh { name = "Rock", vertices = new[] { V(1, 2, 3) } };
+        var loft = Loaded<PAPathLoft>(l => { l.gameObject.AddComponent<MeshFilter>().sharedMesh = rock; l.loftShape = shape; l.loftingPath = path; l.loft = true; });
+        var loft2 = Loaded<PAPathLoft2>(l => { l.gameObject.AddComponent<MeshFilter>().sharedMesh = rock; l.divisions = 3; });
+        loft2.path = path;
+        loft2.shape = shape;
+        Host.Run(0.1f, 0.02f);
+        Assert.Equal(33, loft.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Equal(15, loft2.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Equal(new[] { V(1, 2, 3) }, rock.vertices);
+    }
+
+    [Fact]
     public void G7_RecordedPosesBecomeCurvesOnReturn()
     {
         var root = Make("Ragdoll");
