@@ -115,6 +115,8 @@ public class PABezierPath : PAPath
         {
             CreateControlPoint(cp.gameObject);
         }
+        // The slot no suffix filled (0 for 1-based names, the last for 0-based ones) is dropped.
+        controlPointsObjects.RemoveAll(aO => aO == null);
         pathNeedsUpdating = true;
         UpdatePath();
     }

@@ -84,6 +84,16 @@ public class PathTests : EngineTest
     }
 
     [Fact]
+    public void G1_LostControlPointsAreRegainedFromTheirNames()
+    {
+        var path = Make("Bezier").AddComponent<PABezierPath>();
+        for (int i = 0; i < 3; i++) path.CreateControlPoint();
+        path.RegainLostControlPoints();
+        Assert.Equal(new[] { "BezierControlPoint_1", "BezierControlPoint_2", "BezierControlPoint_3" }, path.controlPointsObjects.Select(o => o.name));
+        Assert.Equal(2, path.curveCount);
+    }
+
+    [Fact]
     public void G2_WaypointSegmentsAndReversedImposter()
     {
         var path = Waypoints(Square);
