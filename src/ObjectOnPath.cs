@@ -82,8 +82,8 @@ public class ObjectOnPath : MonoBehaviour
     }    
     
     void Start() {
-        // don't do anything in the editor
-        if (Application.isPlaying) {
+        // don't do anything in the editor, or before a path is assigned
+        if (Application.isPlaying && path != null) {
             // Runs the fraction check before the distance check, so if both changed the fraction
             // wins and the distance is then derived from it.
             if (NormalizedPositionOnPath!=mNormalizedPositionOnPath) {

@@ -89,7 +89,8 @@ namespace PA
                 Awake();
             }
 
-            if (lastPosition != _tCachedTransform.position)
+            // A point outside any path has none to mark; its move is seen once it is in one.
+            if (_Path != null && lastPosition != _tCachedTransform.position)
             {
                 lastPosition = _tCachedTransform.position;
                 // Marks the path instead of rebuilding it, so several points moving in one frame

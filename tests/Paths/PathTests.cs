@@ -137,6 +137,19 @@ public class PathTests : EngineTest
         Assert.True(Vector3.Dot(traveler.transform.up, V(-1, 0, 1).normalized) > 0.3f, "leans into the turn: " + traveler.transform.up);
     }
 
+    [Fact]
+    public void G3_NoPathYet_ObjectAndControlPointRunOn()
+    {
+        var placed = Loaded<ObjectOnPath>(o => typeof(ObjectOnPath).GetField("NormalizedPositionOnPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(o, 0.5f));
+        var loose = Add<PAWaypointControlPoint>("Loose", V(0, 0, 1));
+        Host.Step();
+        loose.transform.position = V(0, 0, 2);
+        Host.Step();
+        placed.path = Waypoints(Line);
+        placed.normalizedPositionOnPath = 0.5f;
+        Near(V(0, 0, 10), placed.transform.position);
+    }
+
     class ZoneProbe : MonoBehaviour { public int entered; void ZoneEntered() { entered++; } }
 
     [Fact]
