@@ -136,12 +136,16 @@ namespace PA
 				float length1 = m_Handle1Position.magnitude;
 
 				// Keeps the other handle's length while mirroring its direction; a zero-length
-				// handle 1 makes the ratio infinite.
+				// handle 1 has no direction, so handle 2 is kept as it is.
 				float ratio = length2 / length1;
 
 				if(equalLengthHandles)
 				{
 					ratio = 1.0f;
+				}
+				else if(length1 == 0)
+				{
+					return;
 				}
 
 
@@ -161,12 +165,16 @@ namespace PA
 				float length2 = m_Handle2Position.magnitude;
 				float length1 = m_Handle1Position.magnitude;
 				
-				// Same mirroring from handle 2; a zero-length handle 2 makes the ratio infinite.
+				// Same mirroring from handle 2; a zero-length handle 2 leaves handle 1 as it is.
 				float ratio = length1 / length2;
 				
 				if(equalLengthHandles)
 				{
 					ratio = 1.0f;
+				}
+				else if(length2 == 0)
+				{
+					return;
 				}
 				
 				

@@ -84,6 +84,18 @@ public class PathTests : EngineTest
     }
 
     [Fact]
+    public void G1_ZeroHandleLeavesTheMirroredHandleAsItIs()
+    {
+        var cp = Add<PABezierControlPoint>("BezierControlPoint_0");
+        cp.equalLengthHandles = false;
+        cp.handle2Position = V(0, 0, 2);
+        cp.handle1Position = Vector3.zero;
+        Assert.Equal(V(0, 0, 2), cp.handle2Position);
+        cp.handle1Position = V(0, 0, -1);
+        Assert.Equal(V(0, 0, 2), cp.handle2Position);
+    }
+
+    [Fact]
     public void G1_LostControlPointsAreRegainedFromTheirNames()
     {
         var path = Make("Bezier").AddComponent<PABezierPath>();
