@@ -130,8 +130,10 @@ public class PAWaypointPath : PAPath
         }
         if (controlPoints.Count > (p + 1))
         {
-            // p3 defaults to the segment's end, so the last segment keeps its own direction.
-            p3 = p2 = controlPoints[p + 1];
+            // p3 defaults to one more segment length on, so the last segment keeps its own
+            // direction up to its end.
+            p2 = controlPoints[p + 1];
+            p3 = p2 + (p2 - p1);
         }
         if (controlPoints.Count > (p + 2))
         {

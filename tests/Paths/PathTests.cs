@@ -118,6 +118,7 @@ public class PathTests : EngineTest
         Near(Vector3.right, path.CalculatePathPoint(0f).direction);
         Near(Vector3.left, path.CalculatePathPoint(5f / 6f).direction);
         Near(Vector3.left, path.CalculatePathPoint(1f).direction);
+        Near(Vector3.left, path.GetDirectionAtPoint(2, 1f));
         Near(V(0, 0, 10), imposter.CalculatePathPoint(0f).position);
         Near(Vector3.right, imposter.CalculatePathPoint(0.1f, 0.1f).direction);
 
