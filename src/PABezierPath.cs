@@ -238,7 +238,8 @@ public class PABezierPath : PAPath
                 float dist2 = Vector3.Distance(cp2, toWorldPosition);
                 if (dist < dist2)
                 {
-                    return CalculatePathPoint(t);
+                    // The sample before the rise is the nearest one.
+                    return CalculatePathPoint(positionsAndT[n - 1].t);
                 }
             }
         }
