@@ -156,8 +156,9 @@ public class PAPathLoft : MonoBehaviour
     
     private void Loft(PAWaypointPath shape, PAPath path, float startPoint, float endPoint, float bankValue, bool generateTangents) {
         int oldNumberOfPoints = numberOfPoints;
-        // No curves, a frozen mesh or fewer than 2 points leaves the old mesh untouched.
-        if (shape.curveCount==0 || path.curveCount==0 || freezeMesh || numberOfPoints<2) {
+        // No shape or path, no curves, a frozen mesh or fewer than 2 points leaves the old mesh
+        // untouched.
+        if (!shape || !path || shape.curveCount==0 || path.curveCount==0 || freezeMesh || numberOfPoints<2) {
             numberOfPoints = oldNumberOfPoints;
             return;
         }
