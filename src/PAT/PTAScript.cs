@@ -100,13 +100,14 @@ namespace PAT
                 Rotations[CurrentVectorPosition] = transform.localRotation;
                 Times[CurrentVectorPosition] = (Time.time - InitialTime);
 
-                // Recording stops once the buffer fills, keeping the last slot written.
+                // Recording stops once the buffer fills; the count then covers the last slot too.
                 if (CurrentVectorPosition < MaximumNumberOfPoints - 1)
                 {
                     CurrentVectorPosition++;
                 }
                 else
                 {
+                    CurrentVectorPosition++;
                     CanRender = false;
                 }
             }
