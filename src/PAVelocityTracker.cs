@@ -24,8 +24,9 @@ public class PAVelocityTracker : MonoBehaviour
         nowPosition = cachedTransform.position;
         deltaPosition = nowPosition - storedPosition;
         // Speed in units per second over the last frame; sampled in LateUpdate so movement from
-        // Update is included.
-        velocity = deltaPosition.magnitude / Time.deltaTime;
+        // Update is included. A paused frame (no time passed) keeps the last speed.
+        if (Time.deltaTime > 0)
+            velocity = deltaPosition.magnitude / Time.deltaTime;
         storedPosition = cachedTransform.position;
     }
 
