@@ -115,6 +115,8 @@ public class PABezierPath : PAPath
         {
             CreateControlPoint(cp.gameObject);
         }
+        // The slot no suffix filled (0 for 1-based names, the last for 0-based ones) is dropped.
+        controlPointsObjects.RemoveAll(aO => aO == null);
         pathNeedsUpdating = true;
         UpdatePath();
     }
@@ -236,7 +238,8 @@ public class PABezierPath : PAPath
                 float dist2 = Vector3.Distance(cp2, toWorldPosition);
                 if (dist < dist2)
                 {
-                    return CalculatePathPoint(t);
+                    // The sample before the rise is the nearest one.
+                    return CalculatePathPoint(positionsAndT[n - 1].t);
                 }
             }
         }

@@ -139,7 +139,8 @@ public class PAPathLoft : MonoBehaviour
             meshFilter = gameObject.AddComponent<MeshFilter>();
         }
         
-        if (resultMesh==null) {
+        // Only this loft's own mesh is taken over; an asset mesh or a duplicate's mesh is left alone.
+        if (resultMesh==null && meshFilter.sharedMesh!=null && meshFilter.sharedMesh.name==gameObject.name + "_Loft") {
             resultMesh = meshFilter.sharedMesh;
         }
         
@@ -155,8 +156,9 @@ public class PAPathLoft : MonoBehaviour
     
     private void Loft(PAWaypointPath shape, PAPath path, float startPoint, float endPoint, float bankValue, bool generateTangents) {
         int oldNumberOfPoints = numberOfPoints;
-        // No curves, a frozen mesh or fewer than 2 points leaves the old mesh untouched.
-        if (shape.curveCount==0 || path.curveCount==0 || freezeMesh || numberOfPoints<2) {
+        // No shape or path, no curves, a frozen mesh or fewer than 2 points leaves the old mesh
+        // untouched.
+        if (!shape || !path || shape.curveCount==0 || path.curveCount==0 || freezeMesh || numberOfPoints<2) {
             numberOfPoints = oldNumberOfPoints;
             return;
         }

@@ -84,6 +84,28 @@ public class PathTests : EngineTest
     }
 
     [Fact]
+    public void G1_ZeroHandleLeavesTheMirroredHandleAsItIs()
+    {
+        var cp = Add<PABezierControlPoint>("BezierControlPoint_0");
+        cp.equalLengthHandles = false;
+        cp.handle2Position = V(0, 0, 2);
+        cp.handle1Position = Vector3.zero;
+        Assert.Equal(V(0, 0, 2), cp.handle2Position);
+        cp.handle1Position = V(0, 0, -1);
+        Assert.Equal(V(0, 0, 2), cp.handle2Position);
+    }
+
+    [Fact]
+    public void G1_LostControlPointsAreRegainedFromTheirNames()
+    {
+        var path = Make("Bezier").AddComponent<PABezierPath>();
+        for (int i = 0; i < 3; i++) path.CreateControlPoint();
+        path.RegainLostControlPoints();
+        Assert.Equal(new[] { "BezierControlPoint_1", "BezierControlPoint_2", "BezierControlPoint_3" }, path.controlPointsObjects.Select(o => o.name));
+        Assert.Equal(2, path.curveCount);
+    }
+
+    [Fact]
     public void G2_WaypointSegmentsAndReversedImposter()
     {
         var path = Waypoints(Square);
@@ -96,6 +118,7 @@ public class PathTests : EngineTest
         Near(Vector3.right, path.CalculatePathPoint(0f).direction);
         Near(Vector3.left, path.CalculatePathPoint(5f / 6f).direction);
         Near(Vector3.left, path.CalculatePathPoint(1f).direction);
+        Near(Vector3.left, path.GetDirectionAtPoint(2, 1f));
         Near(V(0, 0, 10), imposter.CalculatePathPoint(0f).position);
         Near(Vector3.right, imposter.CalculatePathPoint(0.1f, 0.1f).direction);
 
@@ -125,6 +148,19 @@ public class PathTests : EngineTest
         Assert.True(Math.Abs(traveler.positionOnPath - 10f) < 0.3f, "at " + traveler.positionOnPath);
         Near(V(10, 0, 0), traveler.transform.position, 0.3f);
         Assert.True(Vector3.Dot(traveler.transform.up, V(-1, 0, 1).normalized) > 0.3f, "leans into the turn: " + traveler.transform.up);
+    }
+
+    [Fact]
+    public void G3_NoPathYet_ObjectAndControlPointRunOn()
+    {
+        var placed = Loaded<ObjectOnPath>(o => typeof(ObjectOnPath).GetField("NormalizedPositionOnPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(o, 0.5f));
+        var loose = Add<PAWaypointControlPoint>("Loose", V(0, 0, 1));
+        Host.Step();
+        loose.transform.position = V(0, 0, 2);
+        Host.Step();
+        placed.path = Waypoints(Line);
+        placed.normalizedPositionOnPath = 0.5f;
+        Near(V(0, 0, 10), placed.transform.position);
     }
 
     class ZoneProbe : MonoBehaviour { public int entered; void ZoneEntered() { entered++; } }
@@ -221,6 +257,22 @@ public class PathTests : EngineTest
         Assert.InRange(resampled.controlPointsObjects.Count, 20, 22);
         Assert.Equal(20f, resampled.pathLength, 1);
         Near(V(0, 0, 1), resampled.controlPoints[1], 0.05f);
+    }
+
+    [Fact]
+    public void G6_LoftsLeaveAMeshTheyDidNotBuildAlone()
+    {
+        var path = Bezier(false, Line);
+        var shape = Waypoints(V(-1, 0, 0), V(0, 1, 0), V(1, 0, 0));
+        var rock = new Mesh { name = "Rock", vertices = new[] { V(1, 2, 3) } };
+        var loft = Loaded<PAPathLoft>(l => { l.gameObject.AddComponent<MeshFilter>().sharedMesh = rock; l.loftShape = shape; l.loftingPath = path; l.loft = true; });
+        var loft2 = Loaded<PAPathLoft2>(l => { l.gameObject.AddComponent<MeshFilter>().sharedMesh = rock; l.divisions = 3; });
+        loft2.path = path;
+        loft2.shape = shape;
+        Host.Run(0.1f, 0.02f);
+        Assert.Equal(33, loft.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Equal(15, loft2.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Equal(new[] { V(1, 2, 3) }, rock.vertices);
     }
 
     [Fact]
