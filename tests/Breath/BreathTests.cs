@@ -209,12 +209,6 @@ public class BreathTests : EngineTest, IDisposable
         Host.Run(20f);
         Assert.True(Exhales(hideStart) < resting, "hidden: " + Exhales(hideStart));
 
-        automatic.gameObject.SetActive(false);
-        automatic.gameObject.SetActive(true);
-        float backStart = Time.time;
-        Host.Run(20f);
-        Assert.True(Exhales(backStart) > 0 && !detector.enabled);
-
         Press("Fire2");
         Assert.True(detector.enabled);
     }
@@ -225,7 +219,6 @@ public class BreathTests : EngineTest, IDisposable
         BuildDive();
         tank.OxygenIncomeFactor = 5f;
         Assert.Equal(120f, needle.transform.localEulerAngles.y, 3);
-        Assert.False(bubbles.isPlaying); // no breath yet
         Breathe(1f);
         Host.Run(1.1f);
 

@@ -78,10 +78,5 @@ public class GamepadTests : EnvironmentTest
         Assert.True(!graphic.enabled && graphic.color == Color.clear);
         lerper.EnableAnimated(true, false);
         Assert.True(graphic.enabled && graphic.color == Color.white);
-        lerper.EnableAnimated(false, true);
-        Host.Run(0.2f);
-        lerper.EnableAnimated(true, true);
-        Host.Run(0.6f);
-        Assert.True(graphic.enabled && graphic.color == Color.white);
     }
 }

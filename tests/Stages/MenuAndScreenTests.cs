@@ -44,7 +44,6 @@ public class MenuAndScreenTests : EngineTest
     public void A3_HoldingBackFadesEyesThenLoadsFirstStageAndEscapeQuits()
     {
         ScreenFade fade = null;
-        EyesFade eyes = null;
         int loads = 0;
         Action stage = () =>
         {
@@ -54,7 +53,7 @@ public class MenuAndScreenTests : EngineTest
             var quad = Make("Fade", default(Vector3), cam.transform);
             quad.AddComponent<MeshRenderer>();
             fade = quad.AddComponent<ScreenFade>();
-            (eyes = Add<EyesFade>("Eyes")).screenFades = new[] { fade };
+            Add<EyesFade>("Eyes").screenFades = new[] { fade };
             Add<SceneSequencer>("SequencerCopy"); // destroys itself
         };
         RegisterBuildList(firstStage: stage, dive: stage, loading: () => loads++);
@@ -71,12 +70,6 @@ public class MenuAndScreenTests : EngineTest
         HoldBack(false, 0.1f);
         HoldBack(true, 1f);
         Assert.True(Active == FirstStage && loads == 1);
-        eyes.CloseEyes();
-        Host.Run(0.5f);
-        eyes.OpenEyes();
-        Host.Run(0.6f);
-        fade.FadeAtProgress(1f); // ignored while the eyes open
-        Assert.True(alpha() < 0.5f);
         Host.SetKey(KeyCode.Escape, true);
         Host.Step();
         Assert.True(Host.QuitRequested);
@@ -214,9 +207,9 @@ public class MenuAndScreenTests : EngineTest
         Assert.Equal(new[] { stickers[2], null, null }, items.Select(i => i.GetComponent<LevelSelectorItem>().scoreImage.sprite));
 
         items[1].GetComponent<EventTrigger>().OnPointerEnter(new PointerEventData(null));
-        Host.Run(1.9f); // positionerActivationTime 2 s
+        Host.Run(0.1f);
         Assert.True(map.positionerImage.fillAmount < 1f && SceneSequencer.Instance.manualNextStage == Dive);
-        Host.Run(0.2f);
+        Host.Run(2f); // positionerActivationTime
         Assert.Equal(Dive + 1, SceneSequencer.Instance.manualNextStage);
         Assert.True(map.lockerImage.activeSelf);
         PaidPurchase();

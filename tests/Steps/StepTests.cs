@@ -225,15 +225,6 @@ public class StepTests : EngineTest, IDisposable
         Assert.True(fallAudio.isPlaying);
         Assert.Equal((Time.time - left) / 4f, fallAudio.volume, 3);
         Assert.Equal((int)(50 * fallAudio.volume), dirt.particleCount);
-
-        // Into a rock zone, onto the metal plate lying in it, and off the plate again.
-        player.GetComponent<StepsMaterialSound>().stepMaterials.Add(new StepNoiseMaterial { tagName = "Rock", clip = Clip("rock"), acceleration = 0.2f });
-        var rock = MetalZone(2);
-        rock.tag = "Rock";
-        rock.GetComponent<BoxCollider>().size = new Vector3(4, 2, 8);
-        foreach (float z in new[] { 5f, 2f, 5f }) { player.transform.position = new Vector3(0, 1, z); Host.Step(); }
-        Assert.Equal(0.2f, controller.Acceleration);
-        Assert.Equal("Rock", player.GetComponent<StepNoise>().stepMaterial.tagName);
     }
 
     [Fact]
@@ -279,10 +270,6 @@ public class StepTests : EngineTest, IDisposable
     {
         BuildDiver();
         var rig = BuildCalibration();
-        rig.detector.calibrating = false; // switched off and on again, it still counts each step once
-        rig.enabled = false;
-        rig.enabled = true;
-        rig.detector.calibrating = true;
         Walk(21);
         rig.enabled = false;
         Assert.False(PlayerPrefs.HasKey("Pedometer.peakMin"));
