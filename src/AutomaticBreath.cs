@@ -59,11 +59,9 @@ public class AutomaticBreath : MonoBehaviour {
     /// </summary>
     private void EnableAutomaticBreather (bool automatic)
     {
+        StopAllCoroutines ();
         if (automatic && breather != null) {
-            StopAllCoroutines ();
             StartCoroutine (UpdateBreath ());
-        } else {
-            StopAllCoroutines ();
         }
         if (breather != null) {
             breather.enabled = !automatic;

@@ -40,9 +40,9 @@ public class StepsMaterialSound : MonoBehaviour
 
             // Once this material is left, falls back to one still entered, or to the default when
             // no material is active.
-            var entered = stepMaterials.Find(sm2 => sm2.isActive) ?? defaultStepMaterial;
             if (!sm.isActive)
             {
+                var entered = stepMaterials.Find(sm2 => sm2.isActive) ?? defaultStepMaterial;
                 playerController.Acceleration = entered.acceleration;
                 stepNoiseGenerator.stepMaterial = entered;
             }

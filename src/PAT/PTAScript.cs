@@ -101,13 +101,9 @@ namespace PAT
                 Times[CurrentVectorPosition] = (Time.time - InitialTime);
 
                 // Recording stops once the buffer fills; the count then covers the last slot too.
-                if (CurrentVectorPosition < MaximumNumberOfPoints - 1)
+                CurrentVectorPosition++;
+                if (CurrentVectorPosition == MaximumNumberOfPoints)
                 {
-                    CurrentVectorPosition++;
-                }
-                else
-                {
-                    CurrentVectorPosition++;
                     CanRender = false;
                 }
             }
