@@ -19,19 +19,18 @@ namespace Utils.Clustering
                 // Null only for null or empty input.
                 return null;
             }
-            List<Vector2> temp;
+            List<Vector2> previousCentroids;
             List<List<Vector2>> clusters;
             int i = 0;
             do
             {
-                // temp keeps the previous centroids. The loop stops once no centroid moved at all,
-                // or after maxSteps passes.
-                temp = centroids;
+                // The loop stops once no centroid moved at all, or after maxSteps passes.
+                previousCentroids = centroids;
                 clusters = AssingClusters(points, centroids);
                 centroids = CalculateCentroids(clusters);
                 i++;
             }
-            while (!AreCentroidsSimilar(temp, centroids) && i < maxSteps);
+            while (!AreCentroidsSimilar(previousCentroids, centroids) && i < maxSteps);
 
             return clusters;
         }
