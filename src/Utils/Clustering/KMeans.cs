@@ -13,7 +13,7 @@ namespace Utils.Clustering
         {
             // Starting centroids are spread evenly along the bounding-box diagonal, so the same
             // input always gives the same clusters.
-            List<Vector2> centroids = RandomizedCentroids(clusterCount, points);
+            List<Vector2> centroids = InitialCentroids(clusterCount, points);
             if (centroids == null)
             {
                 // Null only for null or empty input.
@@ -109,7 +109,7 @@ namespace Utils.Clustering
             centroid.y /= points.Count;
             return centroid;
         }
-        private List<Vector2> RandomizedCentroids(int clusterCount, List<Vector2> points)
+        private List<Vector2> InitialCentroids(int clusterCount, List<Vector2> points)
         {
             if (points == null || points.Count == 0)
             {
