@@ -86,7 +86,6 @@ public class BackButton : MonoBehaviour
         if (!DetectHeadTilt() && tiltStarted == true)
         {
             tiltStarted = false;
-            float lastPressTime = Time.realtimeSinceStartup - initialDownTime;
             if (OnLongPressCancelled != null)
             {
                 OnLongPressCancelled();
