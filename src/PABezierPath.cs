@@ -109,7 +109,7 @@ public class PABezierPath : PAPath
         // still fits.
         for (int i = 0; i <= GetComponentsInChildren<PABezierControlPoint>().Length;i++ )
         {
-            controlPointsObjects.Add((GameObject)null);
+            controlPointsObjects.Add(null);
         }
         foreach (PABezierControlPoint cp in GetComponentsInChildren<PABezierControlPoint>())
         {
@@ -146,7 +146,7 @@ public class PABezierPath : PAPath
         mCurveSampleLengths[0] = 0;
         for (int curveSection = 1; curveSection < numberOfSamplesPerCurve + 1; curveSection++)
         {
-            Vector3 position2 = GetPositionAtT(curveIndex, (float)curveSection / (float)numberOfSamplesPerCurve);
+            Vector3 position2 = GetPositionAtT(curveIndex, (float)curveSection / numberOfSamplesPerCurve);
             float distance = Vector3.Distance(position2, position1);
             totalLength += distance;
             mCurveSampleLengths[curveSection] = distance;
@@ -212,7 +212,7 @@ public class PABezierPath : PAPath
         List<SamplePosition> positionsAndT = new List<SamplePosition>();
         for (int n = 0; n <= numOfChecks; n++)
         {
-            float t = ((float)n / (float)numOfChecks);
+            float t = ((float)n / numOfChecks);
             float cI = GetCurveIndex(t);
             Vector3 cp = GetPositionAtPoint((int)cI, cI % 1);
             positionsAndT.Add(new SamplePosition(t, cp));
@@ -228,7 +228,7 @@ public class PABezierPath : PAPath
         float fHBound = positionsAndT[1].t;
         for (int n = 0; n <= numOfChecks; n++)
         {
-            float t = ((float)n / (float)numOfChecks) * (fHBound - fLBound) + fLBound;
+            float t = ((float)n / numOfChecks) * (fHBound - fLBound) + fLBound;
             float cI = GetCurveIndex(t);
             Vector3 cp2 = GetPositionAtPoint((int)cI, cI % 1);
             positionsAndT[n] = new SamplePosition(t, cp2);
@@ -435,7 +435,7 @@ public class PABezierPath : PAPath
 
         for (int n = 0; n < curveSections; n++)
         {
-            Debug.DrawLine(CalculatePathPoint(((float)n / (float)curveSections)).position, CalculatePathPoint(((float)(n + 1) / (float)curveSections)).position, Color.yellow);
+            Debug.DrawLine(CalculatePathPoint(((float)n / curveSections)).position, CalculatePathPoint(((float)(n + 1) / curveSections)).position, Color.yellow);
         }
     }
 

@@ -184,7 +184,7 @@ public class PAPathLoft : MonoBehaviour
         int lastIndex = 0;
         for (int x =0; x<=numberOfPoints; x++) {
             // generate one point
-            PAPath.PAPathPoint point = path.CalculatePathPoint(((float)x/(float)numberOfPoints)*(endPoint-startPoint)+startPoint, bankValue);
+            PAPath.PAPathPoint point = path.CalculatePathPoint(((float)x/numberOfPoints)*(endPoint-startPoint)+startPoint, bankValue);
             // The shape object itself is moved and turned to each sample so its child control
             // points give world positions; it is put back after the loop.
             shape.transform.position = point.position;
@@ -201,8 +201,8 @@ public class PAPathLoft : MonoBehaviour
             // the reference point is the last kept step.
             if (x!=0 && x!=numberOfPoints && minAngle>0) {
                 // calculate the control angle
-                PAPath.PAPathPoint lastpoint = path.CalculatePathPoint((((float)lastIndex)/(float)numberOfPoints)*(endPoint-startPoint)+startPoint, bankValue);
-                PAPath.PAPathPoint nextpoint = path.CalculatePathPoint((((float)x+1)/(float)numberOfPoints)*(endPoint-startPoint)+startPoint, bankValue);
+                PAPath.PAPathPoint lastpoint = path.CalculatePathPoint((((float)lastIndex)/numberOfPoints)*(endPoint-startPoint)+startPoint, bankValue);
+                PAPath.PAPathPoint nextpoint = path.CalculatePathPoint((((float)x+1)/numberOfPoints)*(endPoint-startPoint)+startPoint, bankValue);
                 
                 float ang = Mathf.Abs(Vector3.Angle(nextpoint.position-lastpoint.position, nextpoint.position-point.position));
                 if (ang<minAngle) {
@@ -228,9 +228,9 @@ public class PAPathLoft : MonoBehaviour
                     }
                     
                     if (useNormalizedUVCoords) {
-                        uvs[shape.controlPointsObjects.Count*vertexindex+z] = new Vector2(uvy, ((float)x/(float)numberOfPoints)*(endPoint-startPoint)+startPoint);
+                        uvs[shape.controlPointsObjects.Count*vertexindex+z] = new Vector2(uvy, ((float)x/numberOfPoints)*(endPoint-startPoint)+startPoint);
                     } else {
-                        uvs[shape.controlPointsObjects.Count*vertexindex+z] = new Vector2(uvy, (float)x/(float)numberOfPoints);
+                        uvs[shape.controlPointsObjects.Count*vertexindex+z] = new Vector2(uvy, (float)x/numberOfPoints);
                     }       
                     
                     if (useXOrientedUVs) {

@@ -163,7 +163,7 @@ public class PAPathLoft2 : MonoBehaviour {
 		
 		// cycle throug shape generator
 		for (int i = 0; i<requiredDivisions; i++) {
-			float t = (float)i/(float)(requiredDivisions-1)*(endPoint-startPoint) + startPoint;
+			float t = (float)i/(requiredDivisions-1)*(endPoint-startPoint) + startPoint;
 			
 			// The twist curve is in degrees, so the default curve ending at 360 makes one full turn.
 			float twistVal = twist.Evaluate(t);
@@ -208,11 +208,11 @@ public class PAPathLoft2 : MonoBehaviour {
                     uv.y = t;
                 } else if (uvMode == UVMode.NormalizedCropped) {
 					// Divides by count minus 1, as t does, so the last ring ends at 1.
-					uv.y = (float)i/(float)(requiredDivisions-1);
+					uv.y = (float)i/(requiredDivisions-1);
 				} else if (uvMode == UVMode.Aspect) {
 					// Aspect mode scales V by path length over shape length so texels keep roughly
 					// square proportions.
-					uv.y = ((float)i*(path.pathLength/requiredDivisions))/shape.pathLength;
+					uv.y = (i*(path.pathLength/requiredDivisions))/shape.pathLength;
 				}
 				
 				// should we inverse the UVs?

@@ -29,9 +29,9 @@ namespace PA
         {
             get
             {
-                // The explicit bool cast uses Unity's destroyed-object check, so a destroyed path
+                // The bool conversion uses Unity's destroyed-object check, so a destroyed path
                 // is looked up again.
-                if (!(bool)_Path)
+                if (!_Path)
                 {
                     // Scans every path in the scene, which is costly, so the result is cached in
                     // _Path.

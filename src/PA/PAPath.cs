@@ -406,7 +406,7 @@ namespace PA
 					
 				}
 				
-				return (float)curveIndex + normalizedRemainingLength;
+				return curveIndex + normalizedRemainingLength;
 			}
 			
 			// With no curve lengths, the result is the start of curve 0.
