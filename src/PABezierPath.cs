@@ -457,11 +457,11 @@ public class PABezierPath : PAPath
         // point come first, so the curves join without a gap.
         if (customStartPoint != null)
         {
-            for (int num = 0; ((num < customStartPoint.path.controlPointsObjects.Count) && (num <= customStartPoint.path.controlPointsObjects.IndexOf(customStartPoint.gameObject))); num++)
+            for (int i = 0; ((i < customStartPoint.path.controlPointsObjects.Count) && (i <= customStartPoint.path.controlPointsObjects.IndexOf(customStartPoint.gameObject))); i++)
             {
-                controlPoint = customStartPoint.path.controlPointsObjects[num].GetComponent<PABezierControlPoint>();
+                controlPoint = customStartPoint.path.controlPointsObjects[i].GetComponent<PABezierControlPoint>();
 
-                if (num == 0)
+                if (i == 0)
                 {
                     points.Add(controlPoint.cachedTransform.position);
                     points.Add(controlPoint.cachedTransform.TransformPoint(controlPoint.handle2Position));
@@ -474,18 +474,18 @@ public class PABezierPath : PAPath
                 }
             }
         }
-        for (int num2 = 0; num2 < controlPointsObjects.Count; num2++)
+        for (int i = 0; i < controlPointsObjects.Count; i++)
         {
-            controlPoint = controlPointsObjects[num2].GetComponent<PABezierControlPoint>();
+            controlPoint = controlPointsObjects[i].GetComponent<PABezierControlPoint>();
 
             // The first point has no in-handle and the last has no out-handle, unless joined to
             // another path's points.
-            if ((num2 == 0) && (customStartPoint == null))
+            if ((i == 0) && (customStartPoint == null))
             {
                 points.Add(controlPoint.cachedTransform.position);
                 points.Add(controlPoint.cachedTransform.TransformPoint(controlPoint.handle2Position));
             }
-            else if ((num2 == controlPointsObjects.Count - 1) && (customEndPoint == null))
+            else if ((i == controlPointsObjects.Count - 1) && (customEndPoint == null))
             {
                 points.Add(controlPoint.cachedTransform.TransformPoint(controlPoint.handle1Position));
                 points.Add(controlPoint.cachedTransform.position);
