@@ -78,8 +78,8 @@ public class LiftingBag : MonoBehaviour {
 				Vector3.ProjectOnPlane(diver.transform.forward, Vector3.up),
 				Vector3.ProjectOnPlane(bagTransform.position - diver.transform.position, Vector3.up).normalized
 				) * 0.5f + 0.5f;
-			bool withinDistance = alignment > 0.8f;
-			if ((Air < 1) && withinDistance) {
+			bool facingBag = alignment > 0.8f;
+			if ((Air < 1) && facingBag) {
 				AttachOxygenTank (diver.GetComponentInChildren<OxygenTank> (), true);
 			} else {
 				AttachOxygenTank (diver.GetComponentInChildren<OxygenTank> (), false);

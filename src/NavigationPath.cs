@@ -106,10 +106,10 @@ public class NavigationPath:Navigatable{
     /// </summary>
     public override Vector3 GetUnoccludedPositionFrom(Vector3 previousPoint)
     {
-        var closestPositionIndex = (int)Mathf.Repeat(ClosestIndexToPosition(previousPoint,
+        var oppositeIndex = (int)Mathf.Repeat(ClosestIndexToPosition(previousPoint,
                     controlPoints) + controlPoints.Count / 2,
                 controlPoints.Count);
-        return controlPoints[closestPositionIndex].position;
+        return controlPoints[oppositeIndex].position;
     }
 
     private Vector3 GetRandomPosition(Vector3 previousPoint, List<Transform> points){

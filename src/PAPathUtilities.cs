@@ -14,15 +14,15 @@ public class PAPathUtilities : MonoBehaviour {
             return null;
         }
         
-        T componentType = child.GetComponent<T>();
+        T component = child.GetComponent<T>();
 
-        if (componentType == null)
+        if (component == null)
         {
-            for (Transform t = child.transform.parent; t != null && componentType == null; t = t.parent)
+            for (Transform t = child.transform.parent; t != null && component == null; t = t.parent)
             {
-                componentType = t.gameObject.GetComponent<T>();
+                component = t.gameObject.GetComponent<T>();
             }
         }
-        return componentType;
+        return component;
     }
 }
