@@ -24,7 +24,7 @@ public class StepsProgressBar : ProgressUpdater {
 
             // Footprint i gets the span i/n to (i+1)/n. With 4 footprints the second covers 0.25
             // to 0.5, and its clamped value picks its colour.
-            footprints[i].color = Color.Lerp(disabledColor, enabledColor, Mathf.Clamp01(MathUtilities.TranslateValueUsingRange(progress, (float)i / (float)footprints.Length, (float)(i + 1) / (float)footprints.Length, 0.0f, 1.0f)));
+            footprints[i].color = Color.Lerp(disabledColor, enabledColor, Mathf.Clamp01(MathUtilities.TranslateValueUsingRange(progress, (float)i / footprints.Length, (float)(i + 1) / footprints.Length, 0.0f, 1.0f)));
 
         }
 
