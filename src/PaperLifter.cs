@@ -51,8 +51,6 @@ public class PaperLifter : ItemSelector {
     // Overridden from ItemSelector
     public override void OnItemSelected(GameObject item) {
 
-        Transform itemT = (item != null) ? (item.transform) : (null);
-
         // Selecting the showing item again, or nothing, closes it.
         if (item == showingItem || item == null) { // item closed
 
