@@ -48,7 +48,7 @@ public class SceneSequencer : MonoBehaviour
     /// Rebinds to the back button of the newly loaded scene, dropping the old subscriptions first
     /// so handlers are not added twice.
     /// </summary>
-    private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (backButton != null)
         {
