@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Level props (F1-F10): the Player's collider touches their triggers as the physics stand-in steps.
+// Level props: the Player's collider touches their triggers as the physics stand-in steps.
 public class PropsTests : EngineTest
 {
     static readonly Vector3 Far = V(0, 0, -40);

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-// Base of the job tests: each test starts on a fresh stand-in engine with empty PlayerPrefs.
+// Base of the tests: each test starts on a fresh stand-in engine with empty PlayerPrefs.
 public abstract class EngineTest : IDisposable
 {
     public const int Instructions = 0, Credits = 1, Loading = 2, FirstStage = 3, Dive = 4;
