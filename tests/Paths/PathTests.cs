@@ -248,9 +248,9 @@ public class PathTests : EngineTest
         Assert.Equal(5f, tracker.velocity, 2);
         traveler.Stop();
         Host.Run(0.1f, 0.02f);
-        var trailMesh = trail.GetComponent<MeshFilter>().sharedMesh.vertices;
-        Near(traveler.transform.position + V(0, 1, 0), trailMesh[1]);
-        Near(traveler.transform.position + V(0, 1, -2), trailMesh[trailMesh.Length - 2]);
+        var trailVertices = trail.GetComponent<MeshFilter>().sharedMesh.vertices;
+        Near(traveler.transform.position + V(0, 1, 0), trailVertices[1]);
+        Near(traveler.transform.position + V(0, 1, -2), trailVertices[trailVertices.Length - 2]);
 
         Assert.Equal(0f, tracker.velocity);
         Assert.False(rebuilder.BuildNewBezierCurve);
